@@ -1,0 +1,13 @@
+using System;
+
+/// <summary>
+/// Four unsigned 32-bit words named A to D.
+/// </summary>
+struct ABCDStruct
+{
+    public UInt32 A;
+    public UInt32 B;
+    public UInt32 C;
+    public UInt32 D;
+    
+}
