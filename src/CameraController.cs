@@ -27,7 +27,7 @@ public class CameraController : MonoBehaviour
     {
         // Only the server, in game view with spectator mode on, gets the free camera; remote
         // clients never run this block.
-        if (Network.isServer && menuController.MenuState == MenuState.GameView && MonoBehaviourSingleton<GameController>.Instance.SpectatorMode)
+        if (Network.isServer && menuController.MenuState == MenuState.None && MonoBehaviourSingleton<GameController>.Instance.SpectatorMode)
         {
             Vector2 mouseMovement = new Vector2(Input.GetAxisRaw("Mouse X"), Input.GetAxisRaw("Mouse Y"));
             if (Input.GetButton("ForwardMove"))

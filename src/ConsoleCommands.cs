@@ -39,7 +39,7 @@ public static class ConsoleCommands
 					if (m.IsPublic && m.IsStatic)
 					{
 						CysatorCommandAttribute attrib;
-						Attribute[] atts = (Attribute[])m.GetCustomAttributes(true);
+						Attribute[] atts = Attribute.GetCustomAttributes(m, true);
 						foreach (Attribute att in atts)
 						{
 							attrib = att as CysatorCommandAttribute;

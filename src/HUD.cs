@@ -222,7 +222,7 @@ public class HUD : MonoBehaviour
 					{
 						// A muted local speaker stops the whole scan, so no later talker is listed
 						// this frame.
-						if (talker.SpeakerMode == USpeaker.SpeakerModes.Local && dataController.Mute)
+						if (talker.SpeakerMode == SpeakerMode.Local && dataController.Mute)
 							break;
 						
 						chatLogBuilder.Remove(0, chatLogBuilder.Length);

@@ -19,7 +19,7 @@ public class NetMessage {
 	{
 	}
 
-	public NetMessage(NetMessageID a_ID, double a_timeSent, NetworkViewID a_targetPlayerViewID, NetworkPlayer a_Sender,  object[] a_data) {
+	public NetMessage(NetMessageID a_ID, double a_timeSent, NetworkViewID a_targetPlayerViewID, NetworkPlayer a_Sender,  params object[] a_data) {
 		netMessageID = a_ID;
 		timeSent = a_timeSent;
 		netViewID = a_targetPlayerViewID;

@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 
-using PriorityQueue;
 
 public class ServerController : MonoBehaviourSingleton<ServerController> {
 	
@@ -233,7 +232,7 @@ public class ServerController : MonoBehaviourSingleton<ServerController> {
 			 Network.incomingPassword = MonoBehaviourSingleton<MenuController>.Instance.GamePassword;
 			}		
 		
-		Network.maxConnections = MonoBehaviourSingleton<GameController>.instance.maxConnections;
+		Network.maxConnections = MonoBehaviourSingleton<GameController>.Instance.maxConnections;
 		NetworkConnectionError err = Network.InitializeServer(gameController.maxConnections, gameController.ServerPort, useNAT);
 		
 		

@@ -197,14 +197,14 @@ public class SpeechDataController : MonoBehaviour, ISpeechDataHandler {
 			//Set the proper speaker mode
 			if(player.isControllingPlayer == false)
 			{
-				speaker.SpeakerMode = MoPhoGames.USpeak.Core.SpeakerMode.Remote;
+				speaker.SpeakerMode = SpeakerMode.Remote;
 			} else {
-				speaker.SpeakerMode = MoPhoGames.USpeak.Core.SpeakerMode.Local;
+				speaker.SpeakerMode = SpeakerMode.Local;
 			}
 				
 		} else {
 			//Must be remote player cound't located, default to remote and look again later
-			speaker.SpeakerMode = MoPhoGames.USpeak.Core.SpeakerMode.Remote;
+			speaker.SpeakerMode = SpeakerMode.Remote;
 			Debug.LogWarning("Could Not find player who owns this Speaker." + playerID + ", Will try again later.");
 		}
 		
