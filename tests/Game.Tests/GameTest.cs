@@ -1,0 +1,43 @@
+using System;
+using System.IO;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>Each test starts from an empty engine in a fresh working directory with a Levels folder.</summary>
+public abstract class GameTest : IDisposable
+{
+	readonly string home = Environment.CurrentDirectory;
+	protected readonly string dir = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
+
+	protected GameTest()
+	{
+		Engine.Reset();
+		Directory.CreateDirectory(Path.Combine(dir, "Levels"));
+		Environment.CurrentDirectory = dir;
+	}
+
+	public void Dispose()
+	{
+		Engine.Reset();
+		Environment.CurrentDirectory = home;
+		try { Directory.Delete(dir, true); } catch (IOException) { }
+	}
+
+	/// <summary>Builds objects as a scene load does: Awake after the whole scene is built.</summary>
+	protected static void Scene(Action build) { Engine.RegisterScene(9, "Test", build); Engine.LoadScene(9); }
+	protected static void Frames(int count, float dt = 0.02f) { for (int i = 0; i < count; i++) Engine.Frame(dt); }
+	protected static T Get<T>(object target, string field) { return (T)Field(target.GetType(), field).GetValue(target); }
+	protected static void Set(object target, string field, object value) { Field(target.GetType(), field).SetValue(target, value); }
+	static FieldInfo Field(Type type, string name)
+	{
+		for (Type t = type; t != null; t = t.BaseType)
+		{
+			FieldInfo f = t.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+			if (f != null) return f;
+		}
+		throw new MissingFieldException(type.Name, name);
+	}
+}
