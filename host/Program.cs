@@ -123,9 +123,14 @@ public static class Program
 				Click(rest);
 				break;
 			case "set":
-				SetWidget(words[0], rest.Substring(words[0].Length).Trim());
-				framesBeforeNext = 1;
-				break;
+				{
+					// the longest leading words that name an active object (names may hold spaces), the rest is the value
+					int n = words.Length - 1;
+					while (n > 1 && FindActive(string.Join(" ", words, 0, n)) == null) n--;
+					SetWidget(string.Join(" ", words, 0, Math.Max(n, 1)), string.Join(" ", words, Math.Max(n, 1), words.Length - Math.Max(n, 1)));
+					framesBeforeNext = 1;
+					break;
+				}
 			case "field":
 				GUIHost.Field(int.Parse(words[0], CultureInfo.InvariantCulture), rest.Substring(words[0].Length).Trim());
 				framesBeforeNext = 1;
@@ -185,8 +190,7 @@ public static class Program
 	/// <summary>Every live scene object, active or not, in hierarchy order (roots in creation order, then their children).</summary>
 	static IEnumerable<GameObject> AllObjects()
 	{
-		MethodInfo m = typeof(Engine).GetMethod("SceneObjects", BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public);
-		var all = ((IEnumerable<GameObject>)m.Invoke(null, null)).ToList();
+		var all = Engine.SceneObjects().ToList();
 		foreach (GameObject root in all.Where(go => go.transform.parent == null))
 			foreach (GameObject go in Walk(root)) yield return go;
 	}
@@ -215,7 +219,7 @@ public static class Program
 			UILabel label = AllObjects().Where(g => g.activeInHierarchy).Select(g => g.GetComponent<UILabel>())
 				.FirstOrDefault(l => l != null && l.enabled && l.text == name);
 			for (Transform t = label != null ? label.transform : null; t != null && go == null; t = t.parent)
-				if (t.GetComponents<MonoBehaviour>().Any(c => OnClickMethod(c.GetType()) != null)) go = t.gameObject;
+				if (t.GetComponent<UIToggle>() != null || t.GetComponents<MonoBehaviour>().Any(c => OnClickMethod(c.GetType()) != null)) go = t.gameObject;
 		}
 		if (go == null)
 		{

@@ -81,7 +81,7 @@ public class HeadlessServerController : MonoBehaviour
 					{
 						ProcessPortArg(myArgs[++i]);
 					}
-					else if (myArgs[i].ToLower() == serverSettingsFileArg)
+					else if (myArgs[i].ToLower() == serverSettingsFileArg.ToLower())
 					{
 						ProcessSettingsFileArg(myArgs[++i]);
 						// Starts the server straight away, and StartServer runs again after the
@@ -167,8 +167,51 @@ public class HeadlessServerController : MonoBehaviour
 		}
 	}
 
+	/// <summary>
+	/// The server's settings as a -settingsFile holds them: the values the other arguments give.
+	/// </summary>
+	public class ServerSettings
+	{
+		public string name;
+		public string description;
+		public string level;
+		public string password;
+		public string points;
+		public string port;
+		public bool lanOnly;
+	}
+
 	private void ProcessSettingsFileArg(string filePath)
 	{
+		ServerSettings serverSettings;
+		try
+		{
+			var serializer = new System.Xml.Serialization.XmlSerializer(typeof(ServerSettings));
+			System.Xml.XmlReaderSettings readerSettings = new System.Xml.XmlReaderSettings();
+			readerSettings.ProhibitDtd = true;
+			readerSettings.XmlResolver = null;
+			using (System.Xml.XmlReader reader = System.Xml.XmlReader.Create(filePath, readerSettings))
+			{
+				serverSettings = serializer.Deserialize(reader) as ServerSettings;
+			}
+		}
+		catch (Exception e)
+		{
+			Debug.LogError("Could not read the server settings file: " + filePath);
+			Debug.LogException(e);
+			return;
+		}
+
+		ProcessServerNameArg(serverSettings.name);
+		ProcessServerDescriptionArg(serverSettings.description);
+		ProcessLevelArg(serverSettings.level);
+		ProcessPasswordArg(serverSettings.password);
+		if (serverSettings.points != null)
+			ProcessPointsArg(serverSettings.points);
+		if (serverSettings.port != null)
+			ProcessPortArg(serverSettings.port);
+		if (serverSettings.lanOnly)
+			MonoBehaviourSingleton<ServerController>.Instance.UseNAT = false;
 	}
 
     private void StartServer()

@@ -48,7 +48,7 @@ namespace UnityEngine
 			scene.Add(go);
 			loading?.Add(go);
 		}
-		internal static IEnumerable<GameObject> SceneObjects() { return scene.Where(go => !go.destroyed).ToArray(); }
+		public static IEnumerable<GameObject> SceneObjects() { return scene.Where(go => !go.destroyed).ToArray(); }
 
 		// ---- messages ----
 		static MethodInfo Method(Type type, string name)

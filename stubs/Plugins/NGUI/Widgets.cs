@@ -56,7 +56,11 @@ public class UIToggle : MonoBehaviour
 {
 	public static UIToggle current;
 	public List<EventDelegate> onChange = new List<EventDelegate>();
+	/// <summary>Toggles of the same non-zero group under one parent are radio buttons.</summary>
+	public int group;
 	[SerializeField] bool mIsActive;
+
+	void OnClick() { if (group == 0 || !value) value = !value; }
 
 	/// <summary>Checked or not; a change runs onChange.</summary>
 	public bool value
@@ -66,6 +70,9 @@ public class UIToggle : MonoBehaviour
 		{
 			if (mIsActive == value) return;
 			mIsActive = value;
+			if (value && group != 0 && transform.parent != null)
+				foreach (UIToggle other in transform.parent.GetComponentsInChildren<UIToggle>())
+					if (other != this && other.group == group) other.value = false;
 			UIToggle previous = current;
 			current = this;
 			EventDelegate.Execute(onChange);
