@@ -1,0 +1,269 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using Xunit;
+
+/// <summary>Issue 4's jobs (J7-J11, J22's network commands, J23) with the built host and master server as processes on 127.0.0.1.</summary>
+public class NetworkJobsTests : IDisposable
+{
+	const string Version = "0.9.16.0";	// the scene's netVersionString: the game type servers register under
+	readonly List<GameProcess> processes = new List<GameProcess>();
+	readonly List<string> dirs = new List<string>();
+	readonly int masterPort = GameProcess.FreePort();
+	GameProcess master;
+
+	GameProcess Master()
+	{
+		master = Start("master", "MasterServer.dll", Path.GetTempPath(), masterPort.ToString());
+		master.Expect("[MasterServer] listening on 127.0.0.1:" + masterPort);
+		return master;
+	}
+
+	/// <summary>The game in its own working directory (test level, Settings.xml with the master server, server port and player name).</summary>
+	GameProcess Game(string name, int serverPort, params string[] args)
+	{
+		string dir = GameProcess.Home(masterPort, serverPort, name);
+		dirs.Add(dir);
+		return Start(name, "host.dll", dir, args);
+	}
+
+	GameProcess Start(string name, string dll, string dir, params string[] args)
+	{
+		var p = new GameProcess(name, dll, dir, args);
+		processes.Add(p);
+		return p;
+	}
+
+	GameProcess Headless(int port, string name, params string[] more)
+	{
+		var args = new List<string> { "-batchmode", "-name", name, "-desc", name + " description", "-level", "test", "-port", port.ToString() };
+		args.AddRange(more);
+		GameProcess server = Game("server", port, args.ToArray());
+		master.Expect("registered '" + name + "' (" + Version + ") at 127.0.0.1:" + port);
+		return server;
+	}
+
+	/// <summary>Join panel: select the row of that game, password and team, click Join.</summary>
+	static void JoinFromPanel(GameProcess client, string game, string password, string team)
+	{
+		client.Send("click JoinButton", "wait 3", "click " + game, "set JoinPasswordInput " + password, "set TeamPopup " + team, "click JoinGameButton");
+	}
+
+	public void Dispose()
+	{
+		foreach (GameProcess p in processes) p.Dispose();
+		foreach (string d in dirs) try { Directory.Delete(d, true); } catch (IOException) { }
+	}
+
+	[Fact]
+	public void J7_J9_J23_HostFromMenu_ListedJoinedAndShutDown()
+	{
+		Master();
+		int port = GameProcess.FreePort();
+		GameProcess server = Game("host", port).ToMenu();
+		server.Send("click HostButton", "click ContinueButton", "click StartServerButton", "wait 0.3", "screen");
+		server.Expect("MessageLabel: Please provide a game name.");
+		server.Send("click CloseMessageButton", "set GameNameInput Menu Game", "set DescriptionInput Fun; for all", "set PasswordInput secret",
+			"set ScoreLimitInput 50", "click StartServerButton");
+		// J23: the stand-in router gets both mappings of the server port
+		server.Expect("[Nat] mapped TCP " + port + " -> " + port);
+		server.Expect("[Nat] mapped UDP " + port + " -> " + port);
+		// J7: registered as "description;level", listening, level loaded, menu closed
+		master.Expect("registered 'Menu Game' (" + Version + ") at 127.0.0.1:" + port);
+		Assert.False(GameProcess.PortFree(port));
+		server.Send("wait 0.5", "where MenuRoot", "where RedSpawnTile(Clone)", "where BlueSpawnTile(Clone)", "where VirusAvatar(Clone)");
+		server.Expect("[where] MenuRoot", "inactive");
+		server.Expect("[where] RedSpawnTile(Clone): position 0 -20 -57.37");
+		server.Expect("[where] BlueSpawnTile(Clone): position 0 -20 57.37");
+		server.Expect("[where] VirusAvatar(Clone)", " active");
+		string info = server.Console("GetNetInfo", "Game Comment");
+		Assert.Contains("Public IP: 127.0.0.1, Additional Info: stand-in UPnP router", info);
+		Assert.Contains("Currently running as dedicated server.", info);
+
+		// J9: the join panel lists it
+		GameProcess client = Game("Alice", GameProcess.FreePort()).ToMenu();
+		client.Send("click JoinButton", "wait 3", "screen");
+		client.Expect("GameName: Menu Game");
+		client.Expect("GameDescription: Fun: for all");
+		client.Expect("LevelName: test");
+		client.Expect("Players: 0 of 16");
+		client.Expect("Password: Y");
+
+		// J10 then J11: the server exits to the menu; the client returns to the menu without an error
+		client.Send("click GameRow(Clone)", "set JoinPasswordInput secret", "click JoinGameButton");
+		server.Expect("1 has joined the game.");
+		master.Expect("updated 'Menu Game'", "players 2/17");
+		server.Send("key Escape", "click ExitToMenuButton");
+		server.Expect("[Nat] unmapped TCP " + port);
+		server.Expect("[Nat] unmapped UDP " + port);
+		master.Expect("removed 'Menu Game'");
+		client.Expect("Disconnected from server: Disconnected");
+		client.Send("wait 1", "where HostButton", "where MessagePrompt");
+		client.Expect("[where] HostButton", " active");
+		client.Expect("[where] MessagePrompt", "inactive");
+		Assert.True(GameProcess.PortFree(port));
+	}
+
+	[Fact]
+	public void J8_HeadlessServer_FlagsSettingsFileAndMissingName()
+	{
+		Master();
+		int port = GameProcess.FreePort();
+		GameProcess flags = Headless(port, "Head Less", "-pass", "pw", "-points", "7", "-lan");
+		flags.Expect("Password is set.");
+		Assert.False(GameProcess.PortFree(port));
+
+		int filePort = GameProcess.FreePort();
+		string file = Path.Combine(Path.GetTempPath(), "netjobs-server-" + filePort + ".xml");
+		File.WriteAllText(file, "<?xml version=\"1.0\"?>\n<ServerSettings><name>File Server</name><description>From a file</description><level>test</level>"
+			+ "<password></password><points>10</points><port>" + filePort + "</port><lanOnly>true</lanOnly></ServerSettings>");
+		try
+		{
+			Game("fromfile", GameProcess.FreePort(), "-batchmode", "-settingsFile", file);
+			master.Expect("registered 'File Server' (" + Version + ") at 127.0.0.1:" + filePort);
+		}
+		finally { File.Delete(file); }
+
+		GameProcess nameless = Game("nameless", GameProcess.FreePort(), "-batchmode", "-desc", "D", "-level", "test");
+		nameless.Expect("[Error] Invlaid game name provided.");
+		Assert.True(nameless.WaitExit());
+		GameProcess levelless = Game("levelless", GameProcess.FreePort(), "-batchmode", "-name", "N", "-desc", "D", "-level", "nosuchlevel");
+		levelless.Expect("[Error] Invlaid level provided.");
+		Assert.True(levelless.WaitExit());
+	}
+
+	[Fact]
+	public void J10_J11_JoinFromPanel_OthersSeeIt_LeaveAndKill()
+	{
+		Master();
+		int port = GameProcess.FreePort();
+		GameProcess server = Headless(port, "Join Game", "-pass", "pw");
+
+		GameProcess alice = Game("Alice", GameProcess.FreePort()).ToMenu();
+		JoinFromPanel(alice, "GameRow(Clone)", "wrong", "Blue");
+		alice.Expect("Failed to connect to server: InvalidPassword");
+		alice.Send("wait 1", "screen");
+		alice.Expect("MessageLabel: A Connection Error Occured: InvalidPassword");
+		Assert.Equal(0, server.Count("has joined the game"));
+
+		alice.Send("click CloseMessageButton");
+		JoinFromPanel(alice, "GameRow(Clone)", "pw", "Blue");
+		server.Expect("1 has joined the game.");
+		alice.Send("wait 1", "where Avatar(Clone)");
+		alice.Expect("[where] Avatar(Clone): position 0 -20 57.37");	// the blue spawn
+		Assert.Contains("Team: Blue, State: Player", server.Console("PrintPlayerInfo", "====="));
+
+		GameProcess bob = Game("Bob", GameProcess.FreePort()).ToMenu();
+		JoinFromPanel(bob, "GameRow(Clone)", "pw", "Red");
+		server.Expect("2 has joined the game.");
+		bob.Send("wait 1");
+		string seen = alice.Console("PrintPlayerInfo", "=====");
+		Assert.Contains("Team: Red, State: Player, Controlling Player: False", seen);
+		Assert.Contains("Team: Blue, State: Player, Controlling Player: True", seen);
+
+		// J11: Bob exits to the menu: the server cleans up, Alice is told
+		bob.Send("key Escape", "click ExitToMenuButton", "wait 1", "where HostButton");
+		bob.Expect("[where] HostButton", " active");
+		server.Expect("Clean up after player 2");
+		alice.Send("wait 0.5");
+		seen = alice.Console("PrintPlayerInfo", "=====");
+		Assert.DoesNotContain("Team: Red", seen);
+		master.Expect("updated 'Join Game'", "players 2/17");
+
+		// J11: Alice's process dies: the server cleans up
+		alice.Dispose();
+		server.Expect("Clean up after player 1");
+		master.Expect("updated 'Join Game'", "players 1/17");
+	}
+
+	[Fact]
+	public void J11_ServerSilentOrGone_ClientShowsErrorInMenu()
+	{
+		Master();
+		int port = GameProcess.FreePort();
+		GameProcess server = Headless(port, "Drop Game");
+		GameProcess client = Game("Alice", GameProcess.FreePort()).ToMenu();
+		JoinFromPanel(client, "GameRow(Clone)", "", "Random");
+		server.Expect("1 has joined the game.");
+
+		// nothing heard for 7 s: the client disconnects with an error
+		client.Send("wait 1");
+		server.Signal("STOP");
+		client.Expect("An Unknown error occured, did not recive any net message");
+		server.Signal("CONT");
+		client.Send("wait 1", "screen");
+		client.Expect("MessageLabel: Sorry, an unknown error occured.");
+		server.Expect("Clean up after player 1");
+
+		// the server's process dies: lost connection
+		client.Send("click CloseMessageButton");
+		JoinFromPanel(client, "GameRow(Clone)", "", "Random");
+		server.Expect("2 has joined the game.");
+		server.Signal("KILL");
+		client.Expect("Disconnected from server: LostConnection");
+		client.Send("wait 1", "screen");
+		client.Expect("MessageLabel: Disconnected from server: LostConnection");
+		client.Expect("HostButton");
+		master.Expect("removed 'Drop Game'");
+	}
+
+	[Fact]
+	public void J22_NetworkConsoleCommands_ConnectAndInfo()
+	{
+		const int port = 8888;	// the Connect command's fixed port
+		for (int i = 0; i < 60 && !GameProcess.PortFree(port); i++) Thread.Sleep(1000);
+		Assert.True(GameProcess.PortFree(port), "port 8888 (used by the Connect command) stays taken on this machine");
+		Master();
+		GameProcess server = Headless(port, "Console Game");
+		GameProcess client = Game("Carol", GameProcess.FreePort()).ToMenu();
+
+		Assert.Contains("No connection(s) initialised.", client.Console("GetNetInfo", "No connection"));
+		client.Console("Connect 127.0.0.1", "Connecting to server");
+		server.Expect("1 has joined the game.");
+		client.Expect("Connected to server");
+		client.Send("wait 1");
+		string info = client.Console("GetNetInfo", "Game Comment");
+		Assert.Contains("Currently connected to network server:", info);
+		Assert.Contains("Server Address: 127.0.0.1:8888", info);
+		Assert.Contains("Team: ", client.Console("PrintPlayerInfo", "====="));
+		Assert.Contains("Network version string: " + Version, client.Console("GetNetworkVersion", "Network version"));
+		Assert.Contains("Maximum number of messages in queue: 0", client.Console("GetNetMaxMessages", "Maximum number"));
+		string players = server.Console("PrintPlayerInfo", "=====");
+		Assert.Contains("State: Player, Controlling Player: False", players);
+		Assert.Contains("Address: 127.0.0.1:", players);
+	}
+
+	[Fact]
+	public void JoinList_OnlySameVersionWithTwoFreeSlots()
+	{
+		Master();
+		// one host per connection: the master server keeps one registration per connection
+		var others = new List<TcpClient>();
+		void Register(string name, string type, int connected)
+		{
+			var c = new TcpClient("127.0.0.1", masterPort);
+			others.Add(c);
+			var w = new StreamWriter(c.GetStream(), new UTF8Encoding(false)) { AutoFlush = true, NewLine = "\n" };
+			w.WriteLine("{\"op\":\"register\",\"gameType\":\"" + type + "\",\"gameName\":\"" + name + "\",\"comment\":\"d;test\",\"port\":1,"
+				+ "\"playerLimit\":17,\"connectedPlayers\":" + connected + ",\"passwordProtected\":false,\"guid\":\"" + name + "\"}");
+			master.Expect("registered '" + name + "'");
+		}
+		try
+		{
+			Register("Open", Version, 15);	// two slots free: listed
+			Register("Almost Full", Version, 16);	// one slot free: not listed
+			Register("Old Version", "0.9.15.0", 1);
+			GameProcess client = Game("Alice", GameProcess.FreePort()).ToMenu();
+			client.Send("click JoinButton", "wait 3", "screen", "where JoinBackButton");
+			string list = client.Until("[where] JoinBackButton");
+			Assert.Contains("GameName: Open", list);
+			Assert.Contains("Players: 14 of 16", list);
+			Assert.DoesNotContain("Almost Full", list);
+			Assert.DoesNotContain("Old Version", list);
+		}
+		finally { foreach (TcpClient c in others) c.Dispose(); }
+	}
+}
