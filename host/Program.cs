@@ -109,10 +109,11 @@ public static class Program
 				Hold("button:" + words[0], words, null, null);
 				break;
 			case "mouse":
-				Hold("mouse:" + int.Parse(words[0], CultureInfo.InvariantCulture), words, null, null);
+				if (words.Length > 2) Input.mousePosition = new Vector3(Number(words, 1, 0f), Number(words, 2, 0f), 0);
+				Hold("mouse:" + int.Parse(words[0], CultureInfo.InvariantCulture), new[] { words[0] }, null, null);
 				break;
 			case "axis":
-				Input.SetAxis(words[0], Number(words, 1, 0f));
+				Input.SetAxis(string.Join(" ", words, 0, words.Length - 1), Number(words, words.Length - 1, 0f));
 				framesBeforeNext = 1;
 				break;
 			case "type":

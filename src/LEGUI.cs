@@ -43,9 +43,9 @@ public class LEGUI : MonoBehaviour {
 		if(persistentData)
 		{
 			// Try to create and use default Levels/UserLevels folder
-			string personalDocsFolder = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal);
-			// Combine keeps the Personal documents folder as the root; the configured sub-folder
-			// name is appended to it.
+			string personalDocsFolder = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData);
+			// The same roaming folder that PersistentData lists the user levels from; the
+			// configured sub-folder name is appended to it.
 			string userLevelsFolder = System.IO.Path.Combine(personalDocsFolder, persistentData.userLevelsFolder);
 			try
 			{ // will create directory if isn't already in place

@@ -36,6 +36,7 @@ namespace UnityEngine
 		/// <summary>Forgets every scene object, prefab and scene (tests start from nothing).</summary>
 		public static void Reset()
 		{
+			foreach (GameObject go in scene.Concat(prefabs.Values)) { go.destroyed = true; go.components.ForEach(c => c.destroyed = true); }
 			scene.Clear(); prefabs.Clear(); scenes.Clear(); toDestroy.Clear(); coroutines.Clear();
 			pendingLevel = -1; Quitting = false; Application.loadedLevel = -1; Time.Reset(); Input.Reset();
 			ResetParts();

@@ -12,11 +12,8 @@ using Xunit;
 using Object = UnityEngine.Object;
 
 /// <summary>The menus, prompts, settings, sound, debug console and version check, driven as the host's commands drive them.</summary>
-public class MenuTests : GameTest, IDisposable
+public class MenuTests : GameTest
 {
-	/// <summary>Ends the run as the program's exit does: every scene object is destroyed, so no kept reference
-	/// (a controller's Instance) outlives it; then the base class resets the engine.</summary>
-	void IDisposable.Dispose() { Quit(); Dispose(); }
 
 	static void Quit()
 	{
