@@ -71,9 +71,9 @@ static class Program
     static void Serve(TcpClient client)
     {
         object owner = new object();
-        string ip = ((IPEndPoint)client.Client.RemoteEndPoint).Address.ToString();
         try
         {
+            string ip = ((IPEndPoint)client.Client.RemoteEndPoint).Address.ToString();
             using (client)
             using (var stream = client.GetStream())
             using (var reader = new StreamReader(stream, new UTF8Encoding(false)))

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
@@ -9,20 +10,27 @@ using Xunit;
 /// <summary>Issue 4's jobs (J7-J11, J22's network commands, J23) with the built host and master server as processes on 127.0.0.1.</summary>
 public class NetworkJobsTests : IDisposable
 {
-	const string Version = "0.9.16.0";	// the scene's netVersionString: the game type servers register under
-	readonly List<GameProcess> processes = new List<GameProcess>();
+	const string Version = "0.9.16.0";	// the scene's netVersionString: the game type servers register under and clients list
+	readonly List<IDisposable> owned = new List<IDisposable>();	// processes and connections, ended in Dispose
 	readonly List<string> dirs = new List<string>();
 	readonly int masterPort = GameProcess.FreePort();
-	GameProcess master;
+	readonly GameProcess master;
 
-	GameProcess Master()
+	public NetworkJobsTests()
 	{
 		master = Start("master", "MasterServer.dll", Path.GetTempPath(), masterPort.ToString());
 		master.Expect("[MasterServer] listening on 127.0.0.1:" + masterPort);
-		return master;
 	}
 
-	/// <summary>The game in its own working directory (test level, Settings.xml with the master server, server port and player name).</summary>
+	public void Dispose()
+	{
+		foreach (IDisposable d in owned) d.Dispose();
+		foreach (string d in dirs) try { Directory.Delete(d, true); } catch (IOException) { }
+	}
+
+	GameProcess Start(string name, string dll, string dir, params string[] args) { var p = new GameProcess(name, dll, dir, args); owned.Add(p); return p; }
+
+	/// <summary>The game in its own working directory (test level; Settings.xml: this master server, the server port, player name = name).</summary>
 	GameProcess Game(string name, int serverPort, params string[] args)
 	{
 		string dir = GameProcess.Home(masterPort, serverPort, name);
@@ -30,38 +38,23 @@ public class NetworkJobsTests : IDisposable
 		return Start(name, "host.dll", dir, args);
 	}
 
-	GameProcess Start(string name, string dll, string dir, params string[] args)
-	{
-		var p = new GameProcess(name, dll, dir, args);
-		processes.Add(p);
-		return p;
-	}
-
+	/// <summary>A headless server on the test level, registered with the master server.</summary>
 	GameProcess Headless(int port, string name, params string[] more)
 	{
-		var args = new List<string> { "-batchmode", "-name", name, "-desc", name + " description", "-level", "test", "-port", port.ToString() };
-		args.AddRange(more);
-		GameProcess server = Game("server", port, args.ToArray());
+		GameProcess server = Game("server", port, new[] { "-batchmode", "-name", name, "-desc", name + " description", "-level", "test", "-port", port.ToString() }.Concat(more).ToArray());
 		master.Expect("registered '" + name + "' (" + Version + ") at 127.0.0.1:" + port);
 		return server;
 	}
 
-	/// <summary>Join panel: select the row of that game, password and team, click Join.</summary>
-	static void JoinFromPanel(GameProcess client, string game, string password, string team)
+	/// <summary>Join panel: select the game's row, set password and team, click Join.</summary>
+	static void JoinFromPanel(GameProcess client, string row, string password, string team)
 	{
-		client.Send("click JoinButton", "wait 3", "click " + game, "set JoinPasswordInput " + password, "set TeamPopup " + team, "click JoinGameButton");
-	}
-
-	public void Dispose()
-	{
-		foreach (GameProcess p in processes) p.Dispose();
-		foreach (string d in dirs) try { Directory.Delete(d, true); } catch (IOException) { }
+		client.Send("click JoinButton", "wait 3", "click " + row, "set JoinPasswordInput " + password, "set TeamPopup " + team, "click JoinGameButton");
 	}
 
 	[Fact]
 	public void J7_J9_J23_HostFromMenu_ListedJoinedAndShutDown()
 	{
-		Master();
 		int port = GameProcess.FreePort();
 		GameProcess server = Game("host", port).ToMenu();
 		server.Send("click HostButton", "click ContinueButton", "click StartServerButton", "wait 0.3", "screen");
@@ -69,15 +62,13 @@ public class NetworkJobsTests : IDisposable
 		server.Send("click CloseMessageButton", "set GameNameInput Menu Game", "set DescriptionInput Fun; for all", "set PasswordInput secret",
 			"set ScoreLimitInput 50", "click StartServerButton");
 		// J23: the stand-in router gets both mappings of the server port
-		server.Expect("[Nat] mapped TCP " + port + " -> " + port);
-		server.Expect("[Nat] mapped UDP " + port + " -> " + port);
+		server.ExpectInOrder("[Nat] mapped TCP " + port + " -> " + port, "[Nat] mapped UDP " + port + " -> " + port);
 		// J7: registered as "description;level", listening, level loaded, menu closed
 		master.Expect("registered 'Menu Game' (" + Version + ") at 127.0.0.1:" + port);
 		Assert.False(GameProcess.PortFree(port));
 		server.Send("wait 0.5", "where MenuRoot", "where RedSpawnTile(Clone)", "where BlueSpawnTile(Clone)", "where VirusAvatar(Clone)");
 		server.Expect("[where] MenuRoot", "inactive");
-		server.Expect("[where] RedSpawnTile(Clone): position 0 -20 -57.37");
-		server.Expect("[where] BlueSpawnTile(Clone): position 0 -20 57.37");
+		server.ExpectInOrder("[where] RedSpawnTile(Clone): position 0 -20 -57.37", "[where] BlueSpawnTile(Clone): position 0 -20 57.37");
 		server.Expect("[where] VirusAvatar(Clone)", " active");
 		string info = server.Console("GetNetInfo", "Game Comment");
 		Assert.Contains("Public IP: 127.0.0.1, Additional Info: stand-in UPnP router", info);
@@ -86,19 +77,14 @@ public class NetworkJobsTests : IDisposable
 		// J9: the join panel lists it
 		GameProcess client = Game("Alice", GameProcess.FreePort()).ToMenu();
 		client.Send("click JoinButton", "wait 3", "screen");
-		client.Expect("GameName: Menu Game");
-		client.Expect("GameDescription: Fun: for all");
-		client.Expect("LevelName: test");
-		client.Expect("Players: 0 of 16");
-		client.Expect("Password: Y");
+		client.ExpectInOrder("GameName: Menu Game", "GameDescription: Fun: for all", "LevelName: test", "Players: 0 of 16", "Password: Y");
 
 		// J10 then J11: the server exits to the menu; the client returns to the menu without an error
 		client.Send("click GameRow(Clone)", "set JoinPasswordInput secret", "click JoinGameButton");
 		server.Expect("1 has joined the game.");
 		master.Expect("updated 'Menu Game'", "players 2/17");
 		server.Send("key Escape", "click ExitToMenuButton");
-		server.Expect("[Nat] unmapped TCP " + port);
-		server.Expect("[Nat] unmapped UDP " + port);
+		server.ExpectInOrder("[Nat] unmapped TCP " + port, "[Nat] unmapped UDP " + port);
 		master.Expect("removed 'Menu Game'");
 		client.Expect("Disconnected from server: Disconnected");
 		client.Send("wait 1", "where HostButton", "where MessagePrompt");
@@ -110,35 +96,31 @@ public class NetworkJobsTests : IDisposable
 	[Fact]
 	public void J8_HeadlessServer_FlagsSettingsFileAndMissingName()
 	{
-		Master();
 		int port = GameProcess.FreePort();
 		GameProcess flags = Headless(port, "Head Less", "-pass", "pw", "-points", "7", "-lan");
 		flags.Expect("Password is set.");
 		Assert.False(GameProcess.PortFree(port));
 
 		int filePort = GameProcess.FreePort();
-		string file = Path.Combine(Path.GetTempPath(), "netjobs-server-" + filePort + ".xml");
-		File.WriteAllText(file, "<?xml version=\"1.0\"?>\n<ServerSettings><name>File Server</name><description>From a file</description><level>test</level>"
-			+ "<password></password><points>10</points><port>" + filePort + "</port><lanOnly>true</lanOnly></ServerSettings>");
-		try
-		{
-			Game("fromfile", GameProcess.FreePort(), "-batchmode", "-settingsFile", file);
-			master.Expect("registered 'File Server' (" + Version + ") at 127.0.0.1:" + filePort);
-		}
-		finally { File.Delete(file); }
+		string dir = GameProcess.Home(masterPort, GameProcess.FreePort(), "fromfile");
+		dirs.Add(dir);
+		File.WriteAllText(Path.Combine(dir, "server.xml"), "<?xml version=\"1.0\"?>\n<ServerSettings><name>File Server</name><description>From a file</description>"
+			+ "<level>test</level><password></password><points>10</points><port>" + filePort + "</port><lanOnly>true</lanOnly></ServerSettings>");
+		Start("fromfile", "host.dll", dir, "-batchmode", "-settingsFile", "server.xml");
+		master.Expect("registered 'File Server' (" + Version + ") at 127.0.0.1:" + filePort);
 
+		// a missing name or description: the error, then the program quits
 		GameProcess nameless = Game("nameless", GameProcess.FreePort(), "-batchmode", "-desc", "D", "-level", "test");
+		GameProcess nodesc = Game("nodesc", GameProcess.FreePort(), "-batchmode", "-name", "N", "-level", "test");
 		nameless.Expect("[Error] Invlaid game name provided.");
-		Assert.True(nameless.WaitExit());
-		GameProcess levelless = Game("levelless", GameProcess.FreePort(), "-batchmode", "-name", "N", "-desc", "D", "-level", "nosuchlevel");
-		levelless.Expect("[Error] Invlaid level provided.");
-		Assert.True(levelless.WaitExit());
+		nodesc.Expect("[Error] Invlaid game description provided.");
+		Assert.True(nameless.WaitExit() && nodesc.WaitExit());
+		// (a missing or unknown -level keeps the game's default level ./Levels/test.lvl, so "Invlaid level provided." can't happen)
 	}
 
 	[Fact]
 	public void J10_J11_JoinFromPanel_OthersSeeIt_LeaveAndKill()
 	{
-		Master();
 		int port = GameProcess.FreePort();
 		GameProcess server = Headless(port, "Join Game", "-pass", "pw");
 
@@ -159,7 +141,7 @@ public class NetworkJobsTests : IDisposable
 		GameProcess bob = Game("Bob", GameProcess.FreePort()).ToMenu();
 		JoinFromPanel(bob, "GameRow(Clone)", "pw", "Red");
 		server.Expect("2 has joined the game.");
-		bob.Send("wait 1");
+		alice.Send("wait 0.5");
 		string seen = alice.Console("PrintPlayerInfo", "=====");
 		Assert.Contains("Team: Red, State: Player, Controlling Player: False", seen);
 		Assert.Contains("Team: Blue, State: Player, Controlling Player: True", seen);
@@ -182,15 +164,15 @@ public class NetworkJobsTests : IDisposable
 	[Fact]
 	public void J11_ServerSilentOrGone_ClientShowsErrorInMenu()
 	{
-		Master();
 		int port = GameProcess.FreePort();
 		GameProcess server = Headless(port, "Drop Game");
 		GameProcess client = Game("Alice", GameProcess.FreePort()).ToMenu();
 		JoinFromPanel(client, "GameRow(Clone)", "", "Random");
 		server.Expect("1 has joined the game.");
 
-		// nothing heard for 7 s: the client disconnects with an error
-		client.Send("wait 1");
+		// nothing heard for 7 s while playing: the client disconnects with an error
+		client.Send("wait 1", "where Avatar(Clone)");
+		client.Expect("[where] Avatar(Clone)", " active");
 		server.Signal("STOP");
 		client.Expect("An Unknown error occured, did not recive any net message");
 		server.Signal("CONT");
@@ -204,9 +186,9 @@ public class NetworkJobsTests : IDisposable
 		server.Expect("2 has joined the game.");
 		server.Signal("KILL");
 		client.Expect("Disconnected from server: LostConnection");
-		client.Send("wait 1", "screen");
+		client.Send("wait 1", "screen", "where MenuRoot");
 		client.Expect("MessageLabel: Disconnected from server: LostConnection");
-		client.Expect("HostButton");
+		client.Expect("[where] MenuRoot", " active");	// back in the menu (the prompt hides its buttons)
 		master.Expect("removed 'Drop Game'");
 	}
 
@@ -216,7 +198,6 @@ public class NetworkJobsTests : IDisposable
 		const int port = 8888;	// the Connect command's fixed port
 		for (int i = 0; i < 60 && !GameProcess.PortFree(port); i++) Thread.Sleep(1000);
 		Assert.True(GameProcess.PortFree(port), "port 8888 (used by the Connect command) stays taken on this machine");
-		Master();
 		GameProcess server = Headless(port, "Console Game");
 		GameProcess client = Game("Carol", GameProcess.FreePort()).ToMenu();
 
@@ -239,31 +220,22 @@ public class NetworkJobsTests : IDisposable
 	[Fact]
 	public void JoinList_OnlySameVersionWithTwoFreeSlots()
 	{
-		Master();
-		// one host per connection: the master server keeps one registration per connection
-		var others = new List<TcpClient>();
-		void Register(string name, string type, int connected)
+		// registrations straight to the master server (one per connection): the join panel filters them
+		foreach ((string name, string type, int connected) in new[] { ("Open", Version, 15), ("Almost Full", Version, 16), ("Old Version", "0.9.15.0", 1) })
 		{
-			var c = new TcpClient("127.0.0.1", masterPort);
-			others.Add(c);
-			var w = new StreamWriter(c.GetStream(), new UTF8Encoding(false)) { AutoFlush = true, NewLine = "\n" };
-			w.WriteLine("{\"op\":\"register\",\"gameType\":\"" + type + "\",\"gameName\":\"" + name + "\",\"comment\":\"d;test\",\"port\":1,"
-				+ "\"playerLimit\":17,\"connectedPlayers\":" + connected + ",\"passwordProtected\":false,\"guid\":\"" + name + "\"}");
+			var tcp = new TcpClient("127.0.0.1", masterPort);
+			owned.Add(tcp);
+			byte[] line = Encoding.UTF8.GetBytes("{\"op\":\"register\",\"gameType\":\"" + type + "\",\"gameName\":\"" + name + "\",\"comment\":\"d;test\",\"port\":1,"
+				+ "\"playerLimit\":17,\"connectedPlayers\":" + connected + ",\"passwordProtected\":false,\"guid\":\"" + name + "\"}\n");
+			tcp.GetStream().Write(line, 0, line.Length);
 			master.Expect("registered '" + name + "'");
 		}
-		try
-		{
-			Register("Open", Version, 15);	// two slots free: listed
-			Register("Almost Full", Version, 16);	// one slot free: not listed
-			Register("Old Version", "0.9.15.0", 1);
-			GameProcess client = Game("Alice", GameProcess.FreePort()).ToMenu();
-			client.Send("click JoinButton", "wait 3", "screen", "where JoinBackButton");
-			string list = client.Until("[where] JoinBackButton");
-			Assert.Contains("GameName: Open", list);
-			Assert.Contains("Players: 14 of 16", list);
-			Assert.DoesNotContain("Almost Full", list);
-			Assert.DoesNotContain("Old Version", list);
-		}
-		finally { foreach (TcpClient c in others) c.Dispose(); }
+		GameProcess client = Game("Alice", GameProcess.FreePort()).ToMenu();
+		client.Send("click JoinButton", "wait 3", "screen", "where JoinBackButton");
+		string list = client.Until("[where] JoinBackButton");
+		Assert.Contains("GameName: Open", list);
+		Assert.Contains("Players: 14 of 16", list);	// two slots free: listed
+		Assert.DoesNotContain("Almost Full", list);	// one slot free: not listed
+		Assert.DoesNotContain("Old Version", list);	// another game type
 	}
 }

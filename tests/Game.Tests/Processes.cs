@@ -20,7 +20,7 @@ public sealed class GameProcess : IDisposable
 	public GameProcess(string name, string dll, string workDir, params string[] args)
 	{
 		Name = name;
-		var info = new ProcessStartInfo("dotnet") { WorkingDirectory = workDir, RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false };
+		var info = new ProcessStartInfo("dotnet") { WorkingDirectory = workDir, RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true };
 		info.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, dll));
 		foreach (string a in args) info.ArgumentList.Add(a);
 		info.Environment["XDG_CONFIG_HOME"] = workDir;	// the game's roaming folder (settings, user levels): not the user's
@@ -32,13 +32,9 @@ public sealed class GameProcess : IDisposable
 		process.BeginErrorReadLine();
 	}
 
-	public int Id => process.Id;
-	public bool Exited => process.HasExited;
-
 	void Add(string line)
 	{
-		if (line == null) return;
-		lock (lines) { lines.Add(line); Monitor.PulseAll(lines); }
+		if (line != null) lock (lines) { lines.Add(line); Monitor.PulseAll(lines); }
 	}
 
 	/// <summary>Writes commands to the program's standard input, one a line.</summary>
@@ -60,21 +56,16 @@ public sealed class GameProcess : IDisposable
 					if (parts.All(lines[cursor].Contains)) return lines[cursor++];
 				TimeSpan left = end - DateTime.UtcNow;
 				if (left <= TimeSpan.Zero)
-					throw new TimeoutException(Name + ": no line with '" + string.Join("' + '", parts) + "'. Last lines:\n" + string.Join("\n", lines.Skip(Math.Max(0, lines.Count - 40))));
+					throw new TimeoutException(Name + (process.HasExited ? " (exited, code " + process.ExitCode + ")" : "") + ": no line with '"
+						+ string.Join("' + '", parts) + "'. Last lines:\n" + string.Join("\n", lines.Skip(Math.Max(0, lines.Count - 40))));
 				Monitor.Wait(lines, left);
 			}
 	}
 
-	/// <summary>Lines so far containing the text (anywhere in the output).</summary>
-	public int Count(string text) { lock (lines) return lines.Count(l => l.Contains(text)); }
+	/// <summary>Waits for lines containing each text, in this order.</summary>
+	public void ExpectInOrder(params string[] texts) { foreach (string t in texts) Expect(t); }
 
-	/// <summary>Waits until the process ends on its own.</summary>
-	public bool WaitExit() { return process.WaitForExit((int)Timeout.TotalMilliseconds); }
-
-	/// <summary>Sends a Unix signal (STOP, CONT, KILL) to the process.</summary>
-	public void Signal(string name) { Process.Start("kill", "-" + name + " " + process.Id).WaitForExit(); }
-
-	/// <summary>Lines from the next one on up to the first containing the text (which is included).</summary>
+	/// <summary>Lines from the next one on up to the first containing the text (included).</summary>
 	public string Until(string last)
 	{
 		int from;
@@ -96,17 +87,22 @@ public sealed class GameProcess : IDisposable
 	{
 		for (int i = 0; i < 40; i++)
 		{
-			Send("key Space", "where HostButton");
-			if (Expect("[where] HostButton").Contains(" active")) return this;
+			if (Send("key Space", "where HostButton").Expect("[where] HostButton").Contains(" active")) return this;
 			Thread.Sleep(250);
 		}
 		throw new TimeoutException(Name + ": the main menu did not show");
 	}
 
+	public int Id => process.Id;
+	public bool Exited => process.HasExited;
+	public int Count(string text) { lock (lines) return lines.Count(l => l.Contains(text)); }
+	public bool WaitExit() { return process.WaitForExit((int)Timeout.TotalMilliseconds); }
+	/// <summary>Sends a Unix signal (STOP, CONT, KILL) to the process.</summary>
+	public void Signal(string signal) { Process.Start("kill", "-" + signal + " " + process.Id).WaitForExit(); }
+
 	public void Dispose()
 	{
-		try { if (!process.HasExited) { Signal("CONT"); process.Kill(true); process.WaitForExit(5000); } } catch (Exception) { }
-		process.Dispose();
+		try { if (!process.HasExited) { Signal("CONT"); process.Kill(true); process.WaitForExit(5000); } } catch (InvalidOperationException) { }
 	}
 
 	// ---- set-up ----
@@ -115,11 +111,7 @@ public sealed class GameProcess : IDisposable
 	public static int FreePort()
 	{
 		var random = new Random();
-		while (true)
-		{
-			int port = random.Next(20000, 32000);
-			if (PortFree(port)) return port;
-		}
+		while (true) { int port = random.Next(20000, 32000); if (PortFree(port)) return port; }
 	}
 
 	public static bool PortFree(int port)
@@ -128,14 +120,14 @@ public sealed class GameProcess : IDisposable
 		catch (SocketException) { return false; }
 	}
 
-	/// <summary>A temp working directory with Levels/test.lvl from the repository and a Settings.xml for the master server.</summary>
+	/// <summary>A temp working directory with Levels/test.lvl from the repository and a Settings.xml (master server, server port, player name).</summary>
 	public static string Home(int masterPort, int serverPort, string playerName)
 	{
 		string dir = Path.Combine(Path.GetTempPath(), "netjobs-" + Guid.NewGuid().ToString("N"));
 		Directory.CreateDirectory(Path.Combine(dir, "Levels"));
 		File.Copy(Path.Combine(RepoRoot(), "Levels", "test.lvl"), Path.Combine(dir, "Levels", "test.lvl"));
-		File.WriteAllText(Path.Combine(dir, "Settings.xml"), "<?xml version=\"1.0\"?>\n<Settings><masterServerAddress>127.0.0.1</masterServerAddress>"
-			+ "<masterServerPort>" + masterPort + "</masterServerPort><serverPort>" + serverPort + "</serverPort><playerName>" + playerName + "</playerName></Settings>");
+		File.WriteAllText(Path.Combine(dir, "Settings.xml"), "<?xml version=\"1.0\"?>\n<Settings><masterServerAddress>127.0.0.1</masterServerAddress><masterServerPort>"
+			+ masterPort + "</masterServerPort><serverPort>" + serverPort + "</serverPort><playerName>" + playerName + "</playerName></Settings>");
 		return dir;
 	}
 
