@@ -86,6 +86,7 @@ namespace UnityEngine
 			if (Engine.Quitting) return;
 			Engine.Broadcast("OnApplicationQuit");
 			Engine.Quitting = true;
+			Network.Disconnect();
 		}
 		public static void OpenURL(string url) { Console.WriteLine("[OpenURL] " + url); }
 		public static void RegisterLogCallback(LogCallback handler) { logCallback = handler; }
