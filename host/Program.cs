@@ -227,14 +227,10 @@ public static class Program
 			Out("host", "click: no button, toggle or active object named '" + name + "'");
 			return;
 		}
-		if (hovered != null && hovered != go) SendMessage(hovered, "OnTooltip", false);
-		foreach (MonoBehaviour c in go.GetComponents<MonoBehaviour>())
-		{
-			MethodInfo m = OnClickMethod(c.GetType());
-			if (m != null && c.enabled && go.activeInHierarchy) Invoke(c, m, null);
-		}
+		if (hovered != null && hovered != go) hovered.SendMessage("OnTooltip", false);
+		if (go.activeInHierarchy) go.SendMessage("OnClick");
 		hovered = go;
-		if (go.activeInHierarchy) SendMessage(go, "OnTooltip", true);
+		if (go.activeInHierarchy) go.SendMessage("OnTooltip", true);
 		framesBeforeNext = 1;
 	}
 
@@ -249,21 +245,6 @@ public static class Program
 			if (m != null) return m;
 		}
 		return null;
-	}
-
-	static void SendMessage(GameObject go, string name, object arg)
-	{
-		foreach (MonoBehaviour c in go.GetComponents<MonoBehaviour>())
-		{
-			MethodInfo m = FindMethod(c.GetType(), name, 1);
-			if (m != null && c.enabled) Invoke(c, m, new[] { arg });
-		}
-	}
-
-	static void Invoke(MonoBehaviour c, MethodInfo m, object[] args)
-	{
-		try { m.Invoke(c, args); }
-		catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e); }
 	}
 
 	/// <summary>Sets the value of the NGUI widget on the active object of that name (its onChange runs).</summary>

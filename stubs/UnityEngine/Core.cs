@@ -164,6 +164,13 @@ namespace UnityEngine
 		public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
 		internal void Attach(Component c) { c.owner = this; components.Add(c); }
 
+		/// <summary>Calls the method of that name, with or without the value, on every enabled behaviour of this object.</summary>
+		public void SendMessage(string methodName, object value = null)
+		{
+			foreach (Component c in components.ToArray())
+				if (c is Behaviour b && b.enabled && !c.destroyed) Engine.Send(c, methodName, value, value != null);
+		}
+
 		public AudioSource audio { get { return GetComponent<AudioSource>(); } }
 		public Camera camera { get { return GetComponent<Camera>(); } }
 		public Animation animation { get { return GetComponent<Animation>(); } }

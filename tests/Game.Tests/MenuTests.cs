@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Xml.Linq;
@@ -69,18 +68,9 @@ public class MenuTests : GameTest
 	{
 		GameObject go = GameObject.Find(name);
 		Assert.True(go != null, "no active object " + name);
-		foreach (MonoBehaviour c in go.GetComponents<MonoBehaviour>()) Message(c, "OnClick");
-		foreach (MonoBehaviour c in go.GetComponents<MonoBehaviour>()) Message(c, "OnTooltip", true);
+		go.SendMessage("OnClick");
+		go.SendMessage("OnTooltip", true);
 		Frames(1);
-	}
-
-	static void Message(MonoBehaviour c, string name, params object[] args)
-	{
-		for (Type t = c.GetType(); t != typeof(MonoBehaviour); t = t.BaseType)
-		{
-			MethodInfo m = t.GetMethod(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-			if (m != null && m.GetParameters().Length == args.Length) { m.Invoke(c, args); return; }
-		}
 	}
 
 	static T Widget<T>(string name) where T : Component { return GameObject.Find(name).GetComponent<T>(); }
