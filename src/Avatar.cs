@@ -524,7 +524,7 @@ public class Avatar : MonoBehaviour {
 		// flags, because effects and animation state depend on them.
 		if( ( thisPlayer != null ) && thisPlayer.isControllingPlayer && ( thisPlayer.Dead == false ) )
 		{
-			VVIPhysics( Time.smoothDeltaTime );
+			VVIPhysics( Time.fixedDeltaTime );
 		}
 		else
 		{
@@ -652,12 +652,10 @@ public class Avatar : MonoBehaviour {
 	public void Respawn( GameObject spawnPoint )
 	{
 		Player thisPlayer = MonoBehaviourSingleton<GameController>.Instance.LookUpAvatarOwner( this );
-		// The Dead flag is cleared before the spawn point is checked, so a null spawn point leaves
-		// the player alive at their old position.
-		thisPlayer.Dead = false;
 
 		if( spawnPoint != null )
 		{
+			thisPlayer.Dead = false;
 			transform.position = spawnPoint.transform.position;
 			SetRealPos( spawnPoint.transform.position, Network.time );
 			PopToRealTransform();
@@ -921,6 +919,7 @@ public class Avatar : MonoBehaviour {
 
 			currentBattery -= meleeBatteryDrain;
 			CheckBatterySafty();
+			meleeAppliedCooldown = 0.0f;
 		}
 	}
 
@@ -1407,9 +1406,8 @@ public class Avatar : MonoBehaviour {
  	public void UpdateStateFromNetwork(object[] data, double sentTime, NetMessageID messageID)
 	{
 		Player thisPlayer = MonoBehaviourSingleton<GameController>.Instance.LookUpAvatarOwner( this );
-		// Since the first operand must be null for the second to run, this test only passes with a
-		// null owner, at which point the second operand throws.
-		if( ( thisPlayer == null ) && ( thisPlayer.isControllingPlayer == false ) )
+		// Updates for an avatar with no owner, or for the one this peer controls, are ignored.
+		if( ( thisPlayer == null ) || ( thisPlayer.isControllingPlayer == true ) )
 		{
 			return;
 		}

@@ -122,11 +122,13 @@ public class ClientController : MonoBehaviourSingleton<ClientController>
                 GA.API.Error.NewEvent(global::GA_Error.SeverityType.error, "Retrying connection to: " + connectingTo + ", for the " + connectionAttempts + "Time.");
                 Connect(connectingTo.ip, connectingTo.port);
             }
-            // Throws if no object named PersistentData exists, unlike the FindObjectOfType lookups
-            // elsewhere.
-            GameObject.Find("PersistentData").GetComponent<PersistentData>().InsertError("A Connection Error Occured: " + error.ToString());
-            Disconnect();
-             
+            else
+            {
+                // Throws if no object named PersistentData exists, unlike the FindObjectOfType lookups
+                // elsewhere.
+                GameObject.Find("PersistentData").GetComponent<PersistentData>().InsertError("A Connection Error Occured: " + error.ToString());
+                Disconnect();
+            }
         }
 
     }

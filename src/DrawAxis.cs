@@ -9,13 +9,13 @@ public class DrawAxis : MonoBehaviour {
 		Color tmp = Gizmos.color;
 
 		Gizmos.color = Color.yellow;
-		Gizmos.DrawLine(transform.position, transform.up);
+		Gizmos.DrawLine(transform.position, transform.position + transform.up);
 
 		Gizmos.color = Color.red;
-		Gizmos.DrawLine(transform.position, transform.right);
+		Gizmos.DrawLine(transform.position, transform.position + transform.right);
 
 		Gizmos.color = Color.blue;
-		Gizmos.DrawLine(transform.position, transform.forward);
+		Gizmos.DrawLine(transform.position, transform.position + transform.forward);
 
 		Gizmos.color = tmp;
 	}

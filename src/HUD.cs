@@ -191,9 +191,9 @@ public class HUD : MonoBehaviour
 	
 	void Update ()
 	{
-		// Returns early when not networked and a level controller exists, so the score reads below
-		// only run when networked or when that controller is null.
-		if (!Network.isClient && !Network.isServer && MonoBehaviourSingleton<GameController>.Instance.LevelController != null)
+		// Returns early when not networked and there is no level controller yet to read the scores
+		// from.
+		if (!Network.isClient && !Network.isServer && MonoBehaviourSingleton<GameController>.Instance.LevelController == null)
 			return;
 
 		blueTeamScore.Remove(0, blueTeamScore.Length);
@@ -220,10 +220,9 @@ public class HUD : MonoBehaviour
 					SpeechDataController dataController = talker.gameObject.GetComponent<SpeechDataController>();
 					if(dataController != null && dataController.Player != null)
 					{
-						// A muted local speaker stops the whole scan, so no later talker is listed
-						// this frame.
+						// A muted local speaker is not listed.
 						if (talker.SpeakerMode == SpeakerMode.Local && dataController.Mute)
-							break;
+							continue;
 						
 						chatLogBuilder.Remove(0, chatLogBuilder.Length);
 						
@@ -239,9 +238,8 @@ public class HUD : MonoBehaviour
 						
 						numActive ++;
 						
-						// The check runs after the increment, so up to noOfChatLogLines + 1 names
-						// can be listed.
-						if (numActive > noOfChatLogLines)
+						// At most noOfChatLogLines names are listed.
+						if (numActive >= noOfChatLogLines)
 							break;
 					}
 				}

@@ -52,25 +52,24 @@ public class HeadlessServerController : MonoBehaviour
 
 					if (myArgs[i].ToLower() == serverNameArg)     // -name 'server name'
         {
-            // Reads the following argument as the value. A flag given last runs past the end of
-            // the array and throws.
-            ProcessServerNameArg(myArgs[++i]);
+            // Reads the following argument as the value; a flag given last has none.
+            ProcessServerNameArg(++i < myArgs.Length ? myArgs[i] : null);
 					}
 					else if (myArgs[i].ToLower() == serverDescArg)//-desc 'server description'
 					{
-						ProcessServerDescriptionArg(myArgs[++i]);
+						ProcessServerDescriptionArg(++i < myArgs.Length ? myArgs[i] : null);
 					}
 					else if (myArgs[i].ToLower() == levelArg)     // -level
 					{
-						ProcessLevelArg(myArgs[++i]);
+						ProcessLevelArg(++i < myArgs.Length ? myArgs[i] : null);
 					}
 					else if (myArgs[i].ToLower() == passwordArg)  // -pass
 					{
-						ProcessPasswordArg(myArgs[++i]);
+						ProcessPasswordArg(++i < myArgs.Length ? myArgs[i] : null);
 					}
 					else if (myArgs[i].ToLower() == pointsArg)     // -points
 					{
-						ProcessPointsArg(myArgs[++i]);
+						ProcessPointsArg(++i < myArgs.Length ? myArgs[i] : null);
 					}
 					else if (myArgs[i].ToLower() == LanOnlyArg)
 					{
@@ -79,18 +78,19 @@ public class HeadlessServerController : MonoBehaviour
 					}
 					else if (myArgs[i].ToLower() == portArg)
 					{
-						ProcessPortArg(myArgs[++i]);
+						ProcessPortArg(++i < myArgs.Length ? myArgs[i] : null);
 					}
 					else if (myArgs[i].ToLower() == serverSettingsFileArg.ToLower())
 					{
-						ProcessSettingsFileArg(myArgs[++i]);
+						ProcessSettingsFileArg(++i < myArgs.Length ? myArgs[i] : null);
 						// Starts the server straight away, and StartServer runs again after the
 						// loop; each start is made only while the component is still enabled by
 						// then.
 						StartServer();
 					}
 				}
-				StartServer();
+				if (enabled)
+					StartServer();
 			}
 		}
     }

@@ -135,7 +135,7 @@ public class MissileScript : MonoBehaviour {
 
 	void FixedUpdate() {
 		if(!destroy) {
-			lifeTime += Time.smoothDeltaTime;
+			lifeTime += Time.fixedDeltaTime;
 			
 			// Targets are chosen every physics step once the start delay has passed; the rotation
 			// may change before this step's movement.
@@ -145,9 +145,9 @@ public class MissileScript : MonoBehaviour {
 			Vector3	forward;
 			
 			if(hasVirus)
-				forward = transform.forward * velocity * Time.smoothDeltaTime * virusCarrySpeedPenalty;
+				forward = transform.forward * velocity * Time.fixedDeltaTime * virusCarrySpeedPenalty;
 			else
-				forward = transform.forward * velocity * Time.smoothDeltaTime;
+				forward = transform.forward * velocity * Time.fixedDeltaTime;
 
 			// The raycast starts 0.4 units ahead of the body so it does not hit the shooter's own
 			// avatar at spawn.
@@ -160,11 +160,11 @@ public class MissileScript : MonoBehaviour {
 				// The ray covers this step's travel plus 10% so fast missiles do not pass through
 				// thin colliders between steps. At 1200 units/s and a 0.02 s step that is 24 + 2.4
 				// = 26.4 units.
-				float	dist = velocity * Time.smoothDeltaTime + velocity * Time.smoothDeltaTime * 0.1f;
+				float	dist = velocity * Time.fixedDeltaTime + velocity * Time.fixedDeltaTime * 0.1f;
 
 				// server checks the distance the model is going to move and does a raycast.
 				if(Physics.Raycast(realPos, transform.forward, out hit, dist)) {
-					rigidbody.MovePosition(hit.collider.transform.position);	// move the missle to the exact point of contact.
+					rigidbody.MovePosition(hit.point);	// move the missle to the exact point of contact.
 					Swap(hit.collider.gameObject);
 					MarkForDestory();
 				}
@@ -177,7 +177,7 @@ public class MissileScript : MonoBehaviour {
 			}
 
 
-			remainingLifetime -= Time.smoothDeltaTime;
+			remainingLifetime -= Time.fixedDeltaTime;
 			if(remainingLifetime < 0.0f) {
 				MarkForDestory();
 			}
@@ -185,7 +185,7 @@ public class MissileScript : MonoBehaviour {
 		else {
 			// After being marked, the hidden missile lingers for 2 seconds, letting its death
 			// sound and effects play before the object is destroyed.
-			destroyTimer -= Time.smoothDeltaTime;
+			destroyTimer -= Time.fixedDeltaTime;
 			if(destroyTimer <= 0.0f)
 			{
 				destroyTimer = 2.0f;
@@ -347,7 +347,7 @@ public class MissileScript : MonoBehaviour {
 			audio.PlayOneShot(deathSFX);
 		}
 
-		if(Owner != null && Owner.Avatar.Missile == gameObject)
+		if(Owner != null && Owner.Avatar != null && Owner.Avatar.Missile == gameObject)
 			Owner.Avatar.Missile = null;
 	}
 
@@ -391,7 +391,7 @@ public class MissileScript : MonoBehaviour {
 	}
 
 	private void ActivateGibsEffect() {
-		if(!gibsInstance.activeSelf) {
+		if(gibsInstance && !gibsInstance.activeSelf) {
 			gibsInstance.SetActive(true);
 			gibsInstance.transform.rotation = transform.rotation;
 			gibsInstance.transform.position = transform.position;

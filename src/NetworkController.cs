@@ -354,9 +354,8 @@ public class NetworkController : MonoBehaviourSingleton<NetworkController>
 		
 		foreach(NetMessage message in messages)
 		{
-			// Removes messages tied to the disconnected player's view ID and also everything from
-			// the connection that sent this RPC.
-			if(message.netViewID == disconnectedPlayerID || message.sender == info.sender)
+			// Removes messages tied to the disconnected player's view ID.
+			if(message.netViewID == disconnectedPlayerID)
 			{
 				netMessages.Remove(message);
 				Debug.Log("Cleaned up message from dissconnected player, message ID: " + message.netMessageID);
@@ -444,12 +443,19 @@ public class NetworkController : MonoBehaviourSingleton<NetworkController>
 	/// </summary>
 	public void CloseServerPorts()
 	{
-		//Dont worry about exceptions here because the device was found to be good when we opened the ports.
 		foreach(INatDevice natDevice in this.natDevices)
 		{
-			natDevice.DeletePortMap(new Mapping (Protocol.Tcp, gameController.ServerPort, gameController.ServerPort));
-			natDevice.DeletePortMap(new Mapping (Protocol.Udp, gameController.ServerPort, gameController.ServerPort));
-			Debug.Log("UPnP Port mapping deleted for port " + gameController.ServerPort + " on device: " + natDevice );
+			try
+			{
+				natDevice.DeletePortMap(new Mapping (Protocol.Tcp, gameController.ServerPort, gameController.ServerPort));
+				natDevice.DeletePortMap(new Mapping (Protocol.Udp, gameController.ServerPort, gameController.ServerPort));
+				Debug.Log("UPnP Port mapping deleted for port " + gameController.ServerPort + " on device: " + natDevice );
+			}
+			catch(Exception ex)
+			{
+				// A device without the mapping
+				Debug.LogException(ex);
+			}
 			
 			this.uPnPEnabled = false;
 			
@@ -469,9 +475,8 @@ public class NetworkController : MonoBehaviourSingleton<NetworkController>
 	[RPC]
 	public void KeepAlive(NetworkMessageInfo info)
 	{
-		// Queued with the AvatarStateUpdate ID, a null view ID slot and null data, so it takes the
-		// avatar branch rather than the KeepAlive case.
-		NetMessage netMsg = new NetMessage(NetMessageID.AvatarStateUpdate, info.timestamp, NetworkViewID.unassigned, info.sender, null);
+		// Queued with the KeepAlive ID, no view ID and no data.
+		NetMessage netMsg = new NetMessage(NetMessageID.KeepAlive, info.timestamp, NetworkViewID.unassigned, info.sender, null);
 		this.netMessages.Enqueue(netMsg, new ReversePriority<double>(netMsg.timeSent));
 	}
 

@@ -23,9 +23,9 @@ public class PushTrap : MonoBehaviour {
 		Vector3 currentEuler = Turret.transform.rotation.eulerAngles;
 		currentEuler.x = 0;
 		currentEuler.z = 0;
-		// Resetting to an all-zero quaternion and rotating by the yaw rebuilds the rotation from
-		// the kept angle alone.
-		Turret.transform.rotation = new Quaternion();
+		// Resetting to the identity and rotating by the yaw rebuilds the rotation from the kept
+		// angle alone.
+		Turret.transform.rotation = Quaternion.identity;
 		Turret.transform.Rotate(currentEuler);
 
 		Turret.animation.Play();

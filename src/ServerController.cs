@@ -237,7 +237,7 @@ public class ServerController : MonoBehaviourSingleton<ServerController> {
 		
 		
 		
-		if (err == NetworkConnectionError.CreateSocketOrThreadFailure)
+		if (err != NetworkConnectionError.NoError)
 		{
 			GameObject.Find("PersistentData").GetComponent<PersistentData>().InsertError("A Connection Error Occured: " + err.ToString());
 			ShutdownServer();
@@ -278,7 +278,8 @@ public class ServerController : MonoBehaviourSingleton<ServerController> {
 		//We only request the other players...
 		foreach(Player otherPlayers in gameController.GetPlayers())
 		{
-			if(otherPlayers.PlayerID == p.PlayerID)
+			// Players without an avatar yet are sent when they join.
+			if(otherPlayers.PlayerID == p.PlayerID || otherPlayers.Avatar == null)
 			{
 				continue;
 			}
@@ -423,7 +424,7 @@ public class ServerController : MonoBehaviourSingleton<ServerController> {
 		//Issue a force to each victim
 		foreach(Avatar a in victems)
 		{	//First calcualte the forcefactor
-			float f = Mathf.Lerp(gameController.meleeForceMax,gameController.meleeForceMin,a.DistanceFromMeleeAttacker/gameController.meleeRange); //Linearly interpolate betwixt the min and the max based on distance away from the attacker
+			float f = Mathf.Lerp(gameController.meleeForceMax,gameController.meleeForceMin,Mathf.Sqrt(a.DistanceFromMeleeAttacker)/gameController.meleeRange); //Linearly interpolate betwixt the min and the max based on distance away from the attacker
 			Vector3 forceV = (a.transform.position - attacker.transform.position).normalized*f; //Just to make it a bit more pracitcle we normalise the vector...not exactly real world physics but hey!
 			MonoBehaviourSingleton<ClientController>.Instance.networkView.RPC("MeleeForce",RPCMode.Others,a.networkView.viewID,forceV);	
 		}

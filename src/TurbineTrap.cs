@@ -13,6 +13,6 @@ public class TurbineTrap : MonoBehaviour {
 		Avatar avatar = other.GetComponent<Avatar>();
 
 		if(avatar)
-			avatar.TurbineVel += pullDirection * pullAccel * Time.smoothDeltaTime;
+			avatar.TurbineVel += pullDirection * pullAccel * Time.fixedDeltaTime;
 	}
 }

@@ -133,7 +133,7 @@ public class VirusAvatar : MonoBehaviour {
 			return;
 		}
 		
-		int randomIndex = Random.Range(0, VirusPickupAreas.Length - 1);
+		int randomIndex = Random.Range(0, VirusPickupAreas.Length);
 		
 		if(randomIndex >= VirusPickupAreas.Length)
 		{
@@ -289,7 +289,7 @@ public class VirusAvatar : MonoBehaviour {
 			   transform.position.z <= playAreaConstraintsMin.z)
 			{
 				// Respawn
-				int randomIndex = Random.Range(0, VirusPickupAreas.Length - 1);
+				int randomIndex = Random.Range(0, VirusPickupAreas.Length);
 			
 				pickupLocation = VirusPickupAreas[randomIndex].GetComponent<VirusPickupAreaScript>();
 				
@@ -365,7 +365,7 @@ public class VirusAvatar : MonoBehaviour {
 			timeSinceDroped += Time.deltaTime;
 			if(timeSinceDroped > maxTimeDropped)
 			{
-				int randomIndex = Random.Range(0, VirusPickupAreas.Length - 1);
+				int randomIndex = Random.Range(0, VirusPickupAreas.Length);
 				pickupLocation = VirusPickupAreas[randomIndex].GetComponent<VirusPickupAreaScript>();
 			
 				RespawnAt(pickupLocation.networkView.viewID);
@@ -548,7 +548,7 @@ public class VirusAvatar : MonoBehaviour {
 		
 		if(Network.isServer && virusAvatar != null)
 		{
-			int randomIndex = Random.Range(0, virusAvatar.VirusPickupAreas.Length - 1);
+			int randomIndex = Random.Range(0, virusAvatar.VirusPickupAreas.Length);
 			virusAvatar.pickupLocation = virusAvatar.VirusPickupAreas[randomIndex].GetComponent<VirusPickupAreaScript>();
 			
 			GA.API.Error.NewEvent(GA_Error.SeverityType.debug, "Virus Re-spawned via debug console.", virusAvatar.transform.position);

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using UnityEngine;
 using Xunit;
 
@@ -29,6 +30,14 @@ public abstract class GameTest : IDisposable
 	/// <summary>Builds objects as a scene load does: Awake after the whole scene is built.</summary>
 	protected static void Scene(Action build) { Engine.RegisterScene(9, "Test", build); Engine.LoadScene(9); }
 	protected static void Frames(int count, float dt = 0.02f) { for (int i = 0; i < count; i++) Engine.Frame(dt); }
+	/// <summary>The game's scene 1, entered from its splash (scene 0, which keeps the level tiles), with ./Levels/test.lvl from the repository.</summary>
+	protected static void MainScene([CallerFilePath] string source = "")
+	{
+		File.Copy(Path.Combine(Path.GetDirectoryName(source), "../../Levels/test.lvl"), "Levels/test.lvl");
+		Prefabs.Register(); Scenes.Register();
+		Engine.LoadScene(0); Frames(1);
+		Engine.LoadScene(1); Frames(1);
+	}
 	protected static T Get<T>(object target, string field) { return (T)Field(target.GetType(), field).GetValue(target); }
 	protected static void Set(object target, string field, object value) { Field(target.GetType(), field).SetValue(target, value); }
 	static FieldInfo Field(Type type, string name)

@@ -3,8 +3,11 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Text;
 using System.Threading;
+using PQueue;
+using UnityEngine;
 using Xunit;
 
 /// <summary>Issue 4's jobs (J7-J11, J22's network commands, J23) with the built host and master server as processes on 127.0.0.1.</summary>
@@ -127,6 +130,8 @@ public class NetworkJobsTests : IDisposable
 		GameProcess alice = Game("Alice", GameProcess.FreePort()).ToMenu();
 		JoinFromPanel(alice, "GameRow(Clone)", "wrong", "Blue");
 		alice.Expect("Failed to connect to server: InvalidPassword");
+		alice.Expect("Retrying connection to: ");	// one retry, which runs to its own answer
+		alice.Expect("Failed to connect to server: InvalidPassword");
 		alice.Send("wait 1", "screen");
 		alice.Expect("MessageLabel: A Connection Error Occured: InvalidPassword");
 		Assert.Equal(0, server.Count("has joined the game"));
@@ -237,5 +242,44 @@ public class NetworkJobsTests : IDisposable
 		Assert.Contains("Players: 14 of 16", list);	// two slots free: listed
 		Assert.DoesNotContain("Almost Full", list);	// one slot free: not listed
 		Assert.DoesNotContain("Old Version", list);	// another game type
+	}
+}
+
+/// <summary>The server's and the message queue's rules behind J10 and J11, in this process.</summary>
+public class NetworkRulesTests : GameTest
+{
+	[Fact]	// J11
+	public void CleanUpAfterALeavingPlayerDropsOnlyThatPlayersMessages()
+	{
+		NetworkController net = null;
+		Scene(() => net = new GameObject("Net").AddComponent<NetworkController>());
+		NetworkViewID leaving = Network.AllocateViewID(), staying = Network.AllocateViewID();
+		var server = new NetworkPlayer(0);
+		net.EnqueueMessage(new NetMessage(NetMessageID.AvatarLaunchSwap, 1.0, leaving, server));
+		net.EnqueueMessage(new NetMessage(NetMessageID.AvatarLaunchSwap, 2.0, staying, server));
+		net.CleanMessageQueue(leaving, new NetworkMessageInfo { sender = server });
+		var queue = Get<PriorityQueue>(net, "netMessages");
+		Assert.Equal(1, queue.Count);
+		Assert.Equal(staying, ((NetMessage)queue.Dequeue()).netViewID);
+	}
+
+	[Fact]	// J10
+	public void GameStateReachesANewcomerWhileAnotherPlayerHasNoAvatarYet()
+	{
+		File.WriteAllText("Settings.xml", "<Settings><masterServerAddress>127.0.0.1</masterServerAddress><masterServerPort>" + GameProcess.FreePort()
+			+ "</masterServerPort><serverPort>" + GameProcess.FreePort() + "</serverPort></Settings>");
+		MainScene();
+		ServerController server = ServerController.Instance;
+		server.GameName = "Game";
+		server.GameComment = "Fun";
+		server.StartServer();
+		Frames(2);
+
+		// two players connect; the first has not asked to join yet (no avatar) when the second asks for the game state
+		server.gameObject.SendMessage("OnPlayerConnected", new NetworkPlayer(1));
+		server.gameObject.SendMessage("OnPlayerConnected", new NetworkPlayer(2));
+		MethodInfo request = typeof(ServerController).GetMethod("RequestForGameState", BindingFlags.Instance | BindingFlags.NonPublic);
+		Assert.Null(Record.Exception(() => request.Invoke(server, new object[] { "Bob", new NetworkMessageInfo { sender = new NetworkPlayer(2) } })));
+		Assert.Equal(PlayerState.Spectator, GameController.Instance.LookUpPlayer(new NetworkPlayer(2)).playerState);
 	}
 }

@@ -4,7 +4,9 @@ using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Text.RegularExpressions;
+using UnityEngine;
 using Xunit;
+using Object = UnityEngine.Object;
 
 /// <summary>Issue 5's jobs (J12-J17, J22's in-game commands), played through the host's commands: a headless server (score limit 5),
 /// Alice (red: spawns at z -57.37 facing +z) and Bob (blue: z 57.37 facing -z) on the test level. Positions come from `where MainCamera`
@@ -86,8 +88,9 @@ public class PlayTests : IClassFixture<PlayTests.Session>
 		WaitFor(bob, "Avatar(Clone)", a => Near(a, sprinted.X, sprinted.Z, 0.3f), 5);
 
 		// the jetpack lifts and drains the battery (empty after about 3.4 s, kept low while held): a melee (Fire2, at nobody)
-		// swings with a full battery, not after 4.5 s of jetpack
-		Assert.Contains("[Audio] avatar-melee", Run(alice, "button Fire2"));
+		// swings with a full battery, once in its 0.5 s cooldown, not after 4.5 s of jetpack
+		string melees = Run(alice, "button Fire2", "button Fire2");
+		Assert.Single(melees.Split('\n'), l => l.Contains("[Audio] avatar-melee"));
 		alice.Send("button Jump 5", "wait 1");
 		Assert.True(Where(alice).Y > sprinted.Y + 1, "the jetpack did not lift");
 		Assert.DoesNotContain("avatar-melee", Run(alice, "wait 3.5", "button Fire2"));
@@ -333,5 +336,104 @@ public class PlayTests : IClassFixture<PlayTests.Session>
 		int blue = board.IndexOf("Blue Team: "), red = board.IndexOf("Red Team: ");
 		Assert.True(blue >= 0 && red > blue, "no score table:\n" + board);
 		return team == "Red" ? board.Substring(red) : board.Substring(blue, red - blue);
+	}
+}
+
+/// <summary>Rules of play (J12, J13, J16) in this process, on the test level of the game's own scene 1: this process is a client that has been
+/// given the level and two players (its own and another's), as ClientController's ReceiveGameState, JoinConfirmed and NewPlayerJoined set them up.</summary>
+public class PlayRulesTests : GameTest
+{
+	GameController gc;
+
+	void StartLevel()
+	{
+		MainScene();
+		gc = GameController.Instance;
+		gc.LevelController.Level.LevelXMLData = File.ReadAllText("Levels/test.lvl");
+		gc.LevelController.Level.Load();
+		gc.LevelController.InitGame();
+		MenuController.Instance.MenuState = MenuState.None;
+	}
+
+	Avatar Join(Team team, bool controlling)
+	{
+		Player player = ((GameObject)Object.Instantiate(gc.playerPrefab)).GetComponent<Player>();
+		player.PlayerID = Network.AllocateViewID();
+		player.isControllingPlayer = controlling;
+		player.playerState = PlayerState.Player;
+		player.team = team;
+		gc.RegisterPlayer(player, player.PlayerID, new NetworkPlayer(gc.GetPlayers().Count + 1));
+		Avatar avatar = ((GameObject)Object.Instantiate(gc.avatarPrefab)).GetComponent<Avatar>();
+		avatar.networkView.viewID = Network.AllocateViewID();
+		gc.RegisterAvatar(avatar, player.PlayerID);
+		player.Avatar = avatar;
+		Frames(2);
+		return avatar;
+	}
+
+	/// <summary>Puts the other player's avatar at the point, as its state updates do.</summary>
+	static void Place(Avatar avatar, Vector3 at) { avatar.SetRealPos(at, Network.time); avatar.PopToRealTransform(); }
+	static NetworkMessageInfo FromServer() { return new NetworkMessageInfo { sender = new NetworkPlayer(0), timestamp = Network.time + 1 }; }
+
+	[Fact]	// J12
+	public void StateUpdatesMoveTheOthersAvatars_NotTheOneThisPeerControls()
+	{
+		StartLevel();
+		Avatar mine = Join(Team.Red, true), theirs = Join(Team.Blue, false);
+		Vector3 mineAt = mine.transform.position, target = theirs.transform.position + new Vector3(3f, 0f, 0f);
+		NetworkController.Instance.AvatarStateUpdate(theirs.networkView.viewID, target, 0f, 5f, FromServer());
+		NetworkController.Instance.AvatarStateUpdate(mine.networkView.viewID, mineAt + new Vector3(3f, 0f, 0f), 0f, 5f, FromServer());
+		Frames(25);
+		Assert.True((theirs.transform.position - target).magnitude < 0.1f, theirs.transform.position.ToString());
+		Assert.Equal(100f, mine.CurrentBattery);
+		Assert.True((mine.transform.position - mineAt).magnitude < 0.5f, mine.transform.position.ToString());
+	}
+
+	[Fact]	// J16
+	public void WithoutASpawnPointTheDeadPlayerStaysDeadUntilTheNextTry()
+	{
+		StartLevel();
+		Avatar mine = Join(Team.Red, true);
+		Player player = gc.LookUpAvatarOwner(mine);
+		Set(gc.LevelController, "SpawnPointsList", new GameObject[0]);
+		player.Dead = true;
+		Frames(300);	// 6 s: the respawn timer ran out
+		Assert.True(player.Dead);
+	}
+
+	[Fact]	// J13
+	public void MissileFliesAtItsSpeedWhateverTheFrameRate_AndWithoutGibsStillEndsWithItsEffect()
+	{
+		StartLevel();
+		Prefabs.Missile.GetComponent<MissileScript>().gibs = null;
+		Join(Team.Red, true);
+		Avatar theirs = Join(Team.Blue, false);
+		Player shooter = gc.LookUpAvatarOwner(theirs);
+		Vector3 start = new Vector3(0f, 100f, 0f);	// far above the avatars: nothing to home in on
+		NetworkController.Instance.AvatarLaunchSwap(shooter.PlayerID, start, Quaternion.LookRotation(Vector3.right), FromServer());
+		Frames(2, 0.01f);
+		GameObject missile = theirs.Missile;
+		Vector3 from = missile.transform.position;
+		Frames(100, 0.01f);	// 1 s at 100 frames a second, 50 physics steps: 40 units at 40 a second
+		Assert.Equal(40f, missile.transform.position.x - from.x, 0);
+		Assert.Equal(start.y, missile.transform.position.y, 3);
+
+		int sounds = missile.GetComponent<AudioSource>().oneShots;
+		Frames(110, 0.01f);	// its 2 s lifetime is over: hidden, its death effect and sound play
+		Assert.True(Get<GameObject>(missile.GetComponent<MissileScript>(), "deathEffectInstance").activeSelf);
+		Assert.Equal(sounds + 1, missile.GetComponent<AudioSource>().oneShots);
+	}
+
+	[Fact]	// J16
+	public void TurbinePullsByThePhysicsStepWhateverTheFrameRate()
+	{
+		StartLevel();
+		Join(Team.Red, true);
+		Avatar theirs = Join(Team.Blue, false);
+		Place(theirs, Object.FindObjectOfType<TurbineTrap>().transform.parent.position + new Vector3(0f, 8f, 0f));	// flying over it
+		Frames(10, 0.01f);
+		float before = theirs.TurbineVel.y;
+		Frames(50, 0.01f);	// 0.5 s at 100 frames a second: 25 physics steps pulling 15 a second each
+		Assert.Equal(-7.5f, theirs.TurbineVel.y - before, 2);
 	}
 }
