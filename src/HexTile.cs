@@ -37,7 +37,7 @@ public class HexTile : MonoBehaviour {
                 tileInstance = Instantiate(tileType) as GameObject;
                 tileInstance.transform.parent = gameObject.transform;
                 tileInstance.transform.position = gameObject.transform.position;
-                tileInstance.transform.localRotation = gameObject.transform.rotation;
+                tileInstance.transform.rotation = gameObject.transform.rotation;
 
                 // A tile that is currently highlighted keeps its selection colour. Assumes an
                 // LEGUI exists; if none does, this throws.

@@ -74,7 +74,7 @@ public class LEGUI : MonoBehaviour {
 			timeTilResettoEditorMode-=Time.deltaTime;
 			inEditor = false;
 		}
-		else
+		else if(levelEditor.EditorState != LevelEditorState.Loading && levelEditor.EditorState != LevelEditorState.Saving)
 		{
 			inEditor = true;
 		}

@@ -103,13 +103,13 @@ public class LevelEditor : MonoBehaviour
 			}
 			
 			// overwrite the lists with new, sorted versions of the lists
-			trapTiles = traps.ToArray();
-			objectiveTiles = objectives.ToArray();
-			terrainTiles = terrain.ToArray();
-			miscTiles = misc.ToArray();
+			trapTiles = CleanTileArray(traps.ToArray());
+			objectiveTiles = CleanTileArray(objectives.ToArray());
+			terrainTiles = CleanTileArray(terrain.ToArray());
+			miscTiles = CleanTileArray(misc.ToArray());
 			
-			// Sorting reads LevelTileBase.displayName, so every tagged prefab must carry that
-			// component or this throws.
+			// Sorting reads LevelTileBase.displayName, so tagged prefabs without that component
+			// are left out of the lists first.
 			trapTiles = SortTileArray(trapTiles);
 			objectiveTiles = SortTileArray(objectiveTiles);
 			terrainTiles = SortTileArray(terrainTiles);
@@ -211,9 +211,16 @@ public class LevelEditor : MonoBehaviour
 		readerSettings.ProhibitDtd = true;
 		readerSettings.XmlResolver = null;
 		XmlReader reader = XmlReader.Create(stream, readerSettings);
-		LevelContainer level = serializer.Deserialize(reader) as LevelContainer;
-		reader.Close();
-		stream.Close();
+		LevelContainer level;
+		try
+		{
+			level = serializer.Deserialize(reader) as LevelContainer;
+		}
+		finally
+		{
+			reader.Close();
+			stream.Close();
+		}
 		
 		// Set metadata
 		levelName = level.name;
@@ -309,14 +316,14 @@ public class LevelEditor : MonoBehaviour
 					ltb.SaveToData();
 					levelContainer.tiles.Add(ltb.tileData);
 				}
-				// Save levelcontainer class to file
-				XmlSerializer serializer = new XmlSerializer(typeof(LevelContainer));
-				//create filestream
-				FileStream stream = new FileStream(a_File, FileMode.Create);	
-				serializer.Serialize(stream, levelContainer);	
-				stream.Close();
 			}
 		}
+		// Save levelcontainer class to file
+		XmlSerializer serializer = new XmlSerializer(typeof(LevelContainer));
+		//create filestream
+		FileStream stream = new FileStream(a_File, FileMode.Create);	
+		serializer.Serialize(stream, levelContainer);	
+		stream.Close();
 	}
 	
 	public void DeleteGrid()

@@ -62,7 +62,7 @@ public class PersistentData : MonoBehaviour
 	void Awake()
 	{
 		// look for a previous instance of this class
-		PersistentData otherPDataInstance = FindObjectOfType<PersistentData>() as PersistentData;
+		PersistentData otherPDataInstance = Array.Find(FindObjectsOfType<PersistentData>(), p => p != this);
 		// if we've found another instance hanging around
 		if (otherPDataInstance != null && otherPDataInstance != this)
 		{	
@@ -279,6 +279,8 @@ public class PersistentData : MonoBehaviour
 			// The sprite takes the 256x256 region from the bottom-left corner, with its pivot
 			// there and 100 pixels per unit.
 			WWW www = new WWW(path);
+			// the caller uses the image at once, so wait until the file is loaded.
+			while (!www.isDone) { }
 			// Create a sprite from the loaded texture.
 			metaData.image = Sprite.Create(www.texture,new Rect(0,0,256,256), new Vector2(0,0),100);
 		}

@@ -38,7 +38,8 @@ public class PreviewCamera : MonoBehaviour {
 		yield return new WaitForEndOfFrame();
 		RenderToTexture();
 
-		encodeTexture = new Texture2D(textureSize, textureSize, TextureFormat.RGB24, false);
+		if(encodeTexture == null)
+			encodeTexture = new Texture2D(textureSize, textureSize, TextureFormat.RGB24, false);
 		// ReadPixels copies from the active render texture, so rTexture must be made active first.
 		RenderTexture.active = rTexture;
 		encodeTexture.ReadPixels(new Rect(0, 0, rTexture.width, rTexture.height), 0, 0);

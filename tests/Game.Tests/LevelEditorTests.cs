@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Threading;
 using UnityEngine;
@@ -15,13 +16,14 @@ public class LevelEditorTests : GameTest
 	LEGUI gui;
 	PersistentData data;
 
-	/// <summary>Splash (PersistentData with the tile prefabs, user levels kept in the test folder), then the editor.</summary>
-	void OpenEditor()
+	/// <summary>Splash (PersistentData with the tile prefabs and any extra one, user levels kept in the test folder), then the editor.</summary>
+	void OpenEditor(GameObject extraTile = null)
 	{
 		Prefabs.Register(); Scenes.Register();
 		Engine.LoadScene(0);
 		data = Object.FindObjectOfType<PersistentData>();
 		data.userLevelsFolder = Path.Combine(dir, "UserLevels");
+		if (extraTile != null) data.levelTiles.Add(extraTile);
 		Frames(1);
 		Engine.LoadScene(2); Frames(2);
 		editor = Object.FindObjectOfType<LevelEditor>();
@@ -76,12 +78,39 @@ public class LevelEditorTests : GameTest
 		Frames(60); // picking stays off for a second after the dialog closes
 	}
 
+	/// <summary>A blank picture as a PNG file whose pixel data is stored, not compressed (as some image tools save it).</summary>
+	static byte[] Picture(int width, int height)
+	{
+		var pixels = new MemoryStream();
+		using (var z = new ZLibStream(pixels, CompressionLevel.NoCompression, true)) z.Write(new byte[height * (1 + width * 4)]);
+		var png = new MemoryStream();
+		png.Write(new byte[] { 137, 80, 78, 71, 13, 10, 26, 10 });
+		Chunk(png, "IHDR", new byte[] { 0, 0, (byte)(width >> 8), (byte)width, 0, 0, (byte)(height >> 8), (byte)height, 8, 6, 0, 0, 0 });
+		Chunk(png, "IDAT", pixels.ToArray());
+		Chunk(png, "IEND", new byte[0]);
+		return png.ToArray();
+	}
+
+	/// <summary>A PNG chunk: length, type, body and CRC-32.</summary>
+	static void Chunk(Stream png, string type, byte[] body)
+	{
+		byte[] chunk = System.Text.Encoding.ASCII.GetBytes(type).Concat(body).ToArray();
+		uint crc = 0xFFFFFFFF;
+		foreach (byte b in chunk) for (int k = 0; k < 8; k++) crc = ((crc ^ (uint)(b >> k)) & 1) != 0 ? (crc >> 1) ^ 0xEDB88320 : crc >> 1;
+		png.Write(BigEndian((uint)body.Length)); png.Write(chunk); png.Write(BigEndian(~crc));
+	}
+
+	static byte[] BigEndian(uint value) { return new[] { (byte)(value >> 24), (byte)(value >> 16), (byte)(value >> 8), (byte)value }; }
+
 	[Fact]
 	public void TilesArePlacedRotatedDeletedClearedAndReset()
 	{
-		OpenEditor();
+		// a tagged tile prefab without LevelTileBase is left out of the lists
+		GameObject broken = Engine.Prefab("BrokenTile", () => new GameObject("BrokenTile") { tag = "TileObjective" });
+		OpenEditor(broken);
 		List<HexTile> cells = Cells();
 		Assert.True(cells.Count >= 20);
+		Assert.DoesNotContain(broken, editor.objectiveTiles);
 		Assert.Equal(Vector3.zero, cells[0].transform.position);
 
 		var lists = new Dictionary<string, string> { { "TileTerrain", "Terrain" }, { "TileObjective", "Objectives" }, { "TileTrap", "Traps" }, { "TileMisc", "Misc" } };
@@ -153,10 +182,18 @@ public class LevelEditorTests : GameTest
 		Assert.Equal("Five objectives and some floor.", editor.levelDescription);
 		Assert.Equal(built, Cells().Where(c => c.TileInstance != null).ToDictionary(c => c.transform.position, TileName));
 
+		File.WriteAllBytes(Path.Combine("Levels", "arena.png"), Picture(2048, 2048));   // a big picture (16 MB) as the level's preview: it takes a moment to load
 		Click("Exit");
 		for (int i = 0; i < 100 && !data.LevelMetaDataLoaded; i++) Thread.Sleep(20);
 		Assert.Equal(0, Application.loadedLevel);
 		Assert.Contains(data.LevelMetaDataList, m => m.displayName == "Arena" && m.fullPath.EndsWith("arena.lvl"));
+
+		// the host panel lists it, selected, with its preview
+		Key(KeyCode.Space);
+		GameObject.Find("HostButton").SendMessage("OnClick"); Frames(1);
+		GameObject.Find("ContinueButton").SendMessage("OnClick"); Frames(1);
+		Assert.True(GameObject.Find("Arena").GetComponent<UIToggle>().value);
+		Assert.Equal(2048, GameObject.Find("LevelPreview").GetComponent<UI2DSprite>().sprite2D.texture.width);
 	}
 
 	[Fact]
