@@ -56,6 +56,11 @@ public class GameController : MonoBehaviourSingleton<GameController>
 		public float vcRemoteGain = 1.0f;
 		public float vcVolume = 0.0f;
 		public int vcMicrophone = 0;
+
+		public Settings Copy()
+		{
+			return (Settings)MemberwiseClone();
+		}
 	}
 
 	#region Public Fields...
@@ -206,13 +211,12 @@ public class GameController : MonoBehaviourSingleton<GameController>
 	}
 
 	/// <summary>
-	/// The setter clamps to 0.2..2, while ValidateSettings clamps the stored value to 0.5..3.5 on
-	/// load and save.
+	/// The setter clamps to 0.5..3.5, as ValidateSettings clamps the stored value on load and save.
 	/// </summary>
 	public float MouseSensitivity
 	{
 		get { return settings.mouseSensitivity; }
-		set { settings.mouseSensitivity = Mathf.Clamp(value, 0.2f, 2f); }
+		set { settings.mouseSensitivity = Mathf.Clamp(value, Settings.mouseSensitivityMin, Settings.mouseSensitivityMax); }
 	}
 
 	public float MouseSmoothing
@@ -900,15 +904,16 @@ public class GameController : MonoBehaviourSingleton<GameController>
 
 	#region Settings...
 	/// <summary>
-	/// This assigns the serialized defaults object itself rather than a copy. The network fields
-	/// are then forced to fixed values regardless of what the editor holds.
+	/// This assigns a copy of the serialized defaults object, so later edits leave the defaults
+	/// untouched. The network fields are then forced to fixed values regardless of what the editor
+	/// holds.
 	/// </summary>
 	public void SetSettingsToDefaultValues()
 	{
 		if (defaultSettings != null)
 		{
 			// Get default settings from properties set in editor
-			settings = defaultSettings;
+			settings = defaultSettings.Copy();
 
 			// overwrite settings, that have no default set in the editor
 			settings.spectatorMode = true;
@@ -977,7 +982,7 @@ public class GameController : MonoBehaviourSingleton<GameController>
 		settings.sfxVolume = Mathf.Clamp01(settings.sfxVolume);
 		settings.announcementVolume = Mathf.Clamp01(settings.announcementVolume);
 		settings.vcVolume = Mathf.Clamp01(settings.vcVolume);
-		settings.vcVolumeThreshold = Mathf.Clamp(settings.vcVolumeThreshold, Settings.vcGainMin, Settings.vcGainMax);
+		settings.vcVolumeThreshold = Mathf.Clamp(settings.vcVolumeThreshold, Settings.vcVolumeThresholdMin, Settings.vcVolumeThresholdMax);
 		settings.vcRemoteGain = Mathf.Clamp(settings.vcRemoteGain, Settings.vcGainMin, Settings.vcGainMax);
 		settings.vcLocalGain = Mathf.Clamp(settings.vcLocalGain, Settings.vcGainMin, Settings.vcGainMax);
 	}
@@ -1025,12 +1030,17 @@ public class GameController : MonoBehaviourSingleton<GameController>
 	}
 
 	/// <summary>
-	/// Settings are validated before writing, so the file always holds normalized values. This
-	/// needs persistentData to be set.
+	/// Settings are validated before writing, so the file always holds normalized values. Without
+	/// persistentData there is no settings file, and nothing is written.
 	/// </summary>
 	public void SaveSettings()
 	{
 		ValidateSettings ();
+
+		if (persistentData == null)
+		{
+			return;
+		}
 
 		//get a shorter reference to the save file location
 		string settingsDirectory = Path.GetDirectoryName(persistentData.SettingsFile);
@@ -1288,6 +1298,10 @@ public class GameController : MonoBehaviourSingleton<GameController>
 	[CysatorCommand("Connect", HelpText = "Connects to the ip specified.")]
 	public static void DebugConnectToServer(string[] Params)
 	{
+		if (Params == null || Params.Length < 2)
+		{
+			return;
+		}
 		if (GameController.Instance.PlayerName == null || GameController.Instance.PlayerName == System.String.Empty)
 		{
 			GameController.Instance.PlayerName = "Debug Player";

@@ -75,9 +75,9 @@ public class SpeechDataController : MonoBehaviour, ISpeechDataHandler {
 		{
 			if( gc.VCPushToTalk == true )
 			{
-				stc.ToggleMode = 1;
-			} else {
 				stc.ToggleMode = 0;
+			} else {
+				stc.ToggleMode = 1;
 			}
 			
 			

@@ -164,9 +164,9 @@ public class UIHostGamePanel : MonoBehaviour {
 		}
 		else
 		{
-       		// A non-spectating host camera sits 300 units below the origin, looking down the
-       		// negative y axis.
-       		GameController.Instance.MainCamera.transform.position = new Vector3(0, -300f, 0);
+       		// A non-spectating host camera sits 300 units above the origin, looking down the
+       		// negative y axis onto the level.
+       		GameController.Instance.MainCamera.transform.position = new Vector3(0, 300f, 0);
         	Quaternion setRotationTo = Quaternion.LookRotation(new Vector3(0, -1, 0));
         	GameController.Instance.MainCamera.transform.rotation = setRotationTo;
 		}

@@ -15,9 +15,9 @@ public class VersionChecker : MonoBehaviour {
 
 	void Awake()
 	{
-		VersionChecker checker = FindObjectOfType(typeof(VersionChecker)) as VersionChecker;
-		// FindObjectOfType can return this same component, so only a different instance counts as
-		// a duplicate.
+		// FindObjectOfType can return this same component, so another instance is looked for among
+		// all of them; only a different instance counts as a duplicate.
+		VersionChecker checker = System.Array.Find(FindObjectsOfType<VersionChecker>(), c => c != this);
 		if (checker != null && checker != this)
 		{
 			Debug.LogWarning("Destorying second instance of VersionCheker");
@@ -57,12 +57,16 @@ public class VersionChecker : MonoBehaviour {
 				((newVersionSplit[0] >= currentVersionSplit[0]) && (newVersionSplit[1] > currentVersionSplit[1]))
 				)
 			{
-				pd.NewVersionMessage = "There is a new version of swap available (v" + newVersion + ")." +
-							"\n You will not be able to play with people using a different version of S.W.A.P" + 
-							"\nWe recomend downloading the new version to get the latest bug fixes.";
+				if(pd)
+				{
+					pd.NewVersionMessage = "There is a new version of swap available (v" + newVersion + ")." +
+								"\n You will not be able to play with people using a different version of S.W.A.P" + 
+								"\nWe recomend downloading the new version to get the latest bug fixes.";
+				}
 			}
-			else if(  (newVersionSplit[2] > currentVersionSplit[2]) || 
-					  ((newVersionSplit[2] >=  currentVersionSplit[2]) && (newVersionSplit[3] > currentVersionSplit[3]))
+			else if(  (newVersionSplit[0] == currentVersionSplit[0]) && (newVersionSplit[1] == currentVersionSplit[1]) &&
+					  ((newVersionSplit[2] > currentVersionSplit[2]) || 
+					  ((newVersionSplit[2] >=  currentVersionSplit[2]) && (newVersionSplit[3] > currentVersionSplit[3])))
 			)
 			{
 				if(pd)

@@ -118,7 +118,7 @@ public class MenuTests : GameTest
 	{
 		StartMenu();
 		Click("SettingsButton");
-		Widget<UISlider>("MouseSensitivitySlider").value = 1f;     // 3.5 on the slider's scale; the game keeps at most 2
+		Widget<UISlider>("MouseSensitivitySlider").value = 1f;     // 3.5 on the slider's scale, the top of the settings' range
 		Widget<UIToggle>("InvertYToggle").value = true;
 		Widget<UIToggle>("GibsToggle").value = false;
 		Widget<UISlider>("MusicVolumeSlider").value = 0.25f;
@@ -128,7 +128,7 @@ public class MenuTests : GameTest
 		Click("ApplyButton");
 
 		string saved = File.ReadAllText("Settings.xml");
-		foreach (string value in new[] { "<invertX>1</invertX>", "<invertY>-1</invertY>", "<mouseSensitivity>2</mouseSensitivity>",
+		foreach (string value in new[] { "<invertX>1</invertX>", "<invertY>-1</invertY>", "<mouseSensitivity>3.5</mouseSensitivity>",
 			"<gibsEnabled>false</gibsEnabled>", "<musicVolume>0.25</musicVolume>", "<announcementVolume>0.75</announcementVolume>",
 			"<vcRemoteGain>2</vcRemoteGain>", "<vcBandwidth>Wide</vcBandwidth>" })
 			Assert.Contains(value, saved);
@@ -142,7 +142,7 @@ public class MenuTests : GameTest
 		Click("SettingsButton");
 		Assert.True(Widget<UIToggle>("InvertYToggle").value);
 		Assert.False(Widget<UIToggle>("GibsToggle").value);
-		Assert.Equal(0.5f, Widget<UISlider>("MouseSensitivitySlider").value);
+		Assert.Equal(1f, Widget<UISlider>("MouseSensitivitySlider").value);
 		Assert.Equal("Wide", Widget<UIPopupList>("BandModePopup").value);
 	}
 
@@ -178,6 +178,7 @@ public class MenuTests : GameTest
 	// J24
 	[Theory]
 	[InlineData("0.9.15.9", null)]
+	[InlineData("0.8.17.0", null)]	// a lower minor number with a higher patch number is older
 	[InlineData("0.9.x.0", "One or more version strings were invalid")]
 	[InlineData(null, "Running latest swap version")]
 	public void AnOlderInvalidOrMissingVersionFileSetsNoNotice(string version, string logged)
@@ -189,20 +190,27 @@ public class MenuTests : GameTest
 		Assert.False(Active("NewVersionPrompt"));
 	}
 
-	// J4
-	[Fact]
-	public void EscapeInAHostedGamePausesAndResumeGoesBackToPlay()
+	/// <summary>Host panel: the test level, a name and description, spectating or not, LAN only; started, the menu closes.</summary>
+	static void HostFromMenu(bool spectator)
 	{
-		StartMenu();
 		Click("HostButton");
 		Click("ContinueButton");
 		Click(LevelName());
 		Widget<UIInput>("GameNameInput").value = "Game";
 		Widget<UIInput>("DescriptionInput").value = "Fun";
+		Widget<UIToggle>("SpectatorToggle").value = spectator;
 		Widget<UIToggle>("LanOnlyToggle").value = true;
 		Click("StartServerButton");
 		Frames(50);
 		Assert.True(Network.isServer && MenuController.Instance.MenuState == MenuState.None);
+	}
+
+	// J4, J7
+	[Fact]
+	public void EscapeInAHostedGamePausesAndResumeGoesBackToPlay()
+	{
+		StartMenu();
+		HostFromMenu(true);
 		Assert.True(!Screen.showCursor && Screen.lockCursor);
 		Assert.StartsWith("game-music-", GameObject.Find("AudioController").GetComponent<AudioSource>().clip.name);
 
@@ -212,6 +220,21 @@ public class MenuTests : GameTest
 		Click("ResumeButton");
 		Frames(1);
 		Assert.True(!Active("PausePanel") && !Screen.showCursor && Screen.lockCursor);
+
+		// exit shuts the server down and brings the menu back; hosting again without spectating puts the camera over the field
+		Press(KeyCode.Escape);
+		Click("ExitToMenuButton");
+		Frames(2);
+		Assert.True(!Network.isServer && Active("MainMenuButtons"));
+		HostFromMenu(false);
+		Camera camera = GameController.Instance.MainCamera.camera;
+		GameObject[] spawns = GameObject.FindGameObjectsWithTag("SpawnPoint");
+		Assert.Equal(2, spawns.Length);	// the red and the blue spawn, at the field's two ends
+		foreach (GameObject spawn in spawns)
+		{
+			Vector3 seen = camera.WorldToScreenPoint(spawn.transform.position);
+			Assert.True(seen.z > 0 && seen.x >= 0 && seen.x <= Screen.width && seen.y >= 0 && seen.y <= Screen.height, spawn.name + " not seen: " + seen);
+		}
 	}
 
 	// J5

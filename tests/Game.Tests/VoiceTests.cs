@@ -24,6 +24,9 @@ public class VoiceTests : IDisposable
 	{
 		string dir = GameProcess.Home(masterPort, serverPort, name);
 		dirs.Add(dir);
+		// the players keep the game's default voice setting: push to talk (talk while the button is held)
+		string settings = Path.Combine(dir, "Settings.xml");
+		File.WriteAllText(settings, File.ReadAllText(settings).Replace("</Settings>", "<vcPushToTalk>true</vcPushToTalk></Settings>"));
 		return Start(name, "host.dll", dir, args);
 	}
 
@@ -72,7 +75,7 @@ public class VoiceTests : IDisposable
 
 		// Alice holds push-to-talk: her frames reach Bob's copy of her speaker, which talks (Bob's HUD lists her)
 		Assert.Contains(AliceTalking, Hold(alice, bob));
-		// nobody talks: nobody listed
+		// she has let go, nobody talks: nobody listed
 		bob.Send("screen", "where Quiet");
 		Assert.DoesNotContain("Alice</color>", bob.Until("[where] Quiet"));
 
@@ -87,8 +90,8 @@ public class VoiceTests : IDisposable
 		Assert.DoesNotContain("Alice</color>", Hold(alice, bob));
 		alice.Send("button VoiceChatChanel");
 
-		// the push-to-talk setting (in-game settings, Apply) makes the button toggle: one press talks until the next
-		alice.Send("key Escape", "click PauseSettingsButton", "set PushToTalkToggle true", "click ApplyButton", "click SettingsBackButton", "click ResumeButton");
+		// turning the push-to-talk setting off (in-game settings, Apply) makes the button toggle: one press talks until the next
+		alice.Send("key Escape", "click PauseSettingsButton", "set PushToTalkToggle false", "click ApplyButton", "click SettingsBackButton", "click ResumeButton");
 		string toggled = Listen(alice, bob, "", true);
 		Assert.Contains(AliceTalking, string.Concat(toggled.Split("> screen").Skip(4)));	// still talking 1 s and more after the press
 		bob.Send("screen", "where Quiet");
