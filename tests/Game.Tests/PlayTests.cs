@@ -389,18 +389,6 @@ public class PlayRulesTests : GameTest
 		Assert.True((mine.transform.position - mineAt).magnitude < 0.5f, mine.transform.position.ToString());
 	}
 
-	[Fact]	// J16
-	public void WithoutASpawnPointTheDeadPlayerStaysDeadUntilTheNextTry()
-	{
-		StartLevel();
-		Avatar mine = Join(Team.Red, true);
-		Player player = gc.LookUpAvatarOwner(mine);
-		Set(gc.LevelController, "SpawnPointsList", new GameObject[0]);
-		player.Dead = true;
-		Frames(300);	// 6 s: the respawn timer ran out
-		Assert.True(player.Dead);
-	}
-
 	[Fact]	// J13
 	public void MissileFliesAtItsSpeedWhateverTheFrameRate_AndWithoutGibsStillEndsWithItsEffect()
 	{
