@@ -30,14 +30,28 @@ public abstract class GameTest : IDisposable
 	/// <summary>Builds objects as a scene load does: Awake after the whole scene is built.</summary>
 	protected static void Scene(Action build) { Engine.RegisterScene(9, "Test", build); Engine.LoadScene(9); }
 	protected static void Frames(int count, float dt = 0.02f) { for (int i = 0; i < count; i++) Engine.Frame(dt); }
-	/// <summary>The game's scene 1, entered from its splash (scene 0, which keeps the level tiles), with ./Levels/test.lvl from the repository.</summary>
-	protected static void MainScene([CallerFilePath] string source = "")
+
+	/// <summary>Starts the game as `dotnet run --project host` does: a settings file in the working directory (its own ports),
+	/// the repository's test level in ./Levels/.</summary>
+	protected static void StartGame([CallerFilePath] string source = "")
 	{
-		File.Copy(Path.Combine(Path.GetDirectoryName(source), "../../Levels/test.lvl"), "Levels/test.lvl");
-		Prefabs.Register(); Scenes.Register();
-		Engine.LoadScene(0); Frames(1);
+		if (!File.Exists("Settings.xml"))
+			File.WriteAllText("Settings.xml", "<Settings><masterServerAddress>127.0.0.1</masterServerAddress><masterServerPort>"
+				+ GameProcess.FreePort() + "</masterServerPort><serverPort>" + GameProcess.FreePort() + "</serverPort></Settings>");
+		if (!File.Exists("Levels/test.lvl")) File.Copy(Path.Combine(Path.GetDirectoryName(source), "../../Levels/test.lvl"), "Levels/test.lvl");
+		Prefabs.Register();
+		Scenes.Register();
+		Engine.LoadScene(0);
+		Frames(1);
+	}
+
+	/// <summary>The game started (StartGame), then its scene 1.</summary>
+	protected static void MainScene()
+	{
+		StartGame();
 		Engine.LoadScene(1); Frames(1);
 	}
+
 	protected static T Get<T>(object target, string field) { return (T)Field(target.GetType(), field).GetValue(target); }
 	protected static void Set(object target, string field, object value) { Field(target.GetType(), field).SetValue(target, value); }
 	static FieldInfo Field(Type type, string name)

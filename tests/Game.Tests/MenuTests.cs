@@ -1,9 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
-using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Xml.Linq;
 using UnityEngine;
@@ -20,20 +17,6 @@ public class MenuTests : GameTest
 		Engine.Reset();
 	}
 
-	/// <summary>Starts the game as `dotnet run --project host` does: a settings file in the working directory (its own ports),
-	/// the repository's test level in ./Levels/.</summary>
-	static void StartGame([CallerFilePath] string source = "")
-	{
-		if (!File.Exists("Settings.xml"))
-			File.WriteAllText("Settings.xml", "<Settings><masterServerAddress>127.0.0.1</masterServerAddress><masterServerPort>"
-				+ FreePort() + "</masterServerPort><serverPort>" + FreePort() + "</serverPort></Settings>");
-		if (!File.Exists("Levels/test.lvl")) File.Copy(Path.Combine(Path.GetDirectoryName(source), "../../Levels/test.lvl"), "Levels/test.lvl");
-		Prefabs.Register();
-		Scenes.Register();
-		Engine.LoadScene(0);
-		Frames(1);
-	}
-
 	/// <summary>Starts the game and skips the splash with Space once the level list is loaded.</summary>
 	static void StartMenu()
 	{
@@ -42,13 +25,6 @@ public class MenuTests : GameTest
 		for (int i = 0; i < 500 && !pd.LevelMetaDataLoaded; i++) { Thread.Sleep(10); Frames(1, 0.001f); }
 		Press(KeyCode.Space, ' ');
 		Assert.Equal(1, Application.loadedLevel);
-	}
-
-	static int FreePort()
-	{
-		var listener = new TcpListener(IPAddress.Loopback, 0);
-		listener.Start();
-		try { return ((IPEndPoint)listener.LocalEndpoint).Port; } finally { listener.Stop(); }
 	}
 
 	static string LevelName() { return XDocument.Load("Levels/test.lvl").Root.Element("name").Value; }

@@ -266,8 +266,6 @@ public class NetworkRulesTests : GameTest
 	[Fact]	// J10
 	public void GameStateReachesANewcomerWhileAnotherPlayerHasNoAvatarYet()
 	{
-		File.WriteAllText("Settings.xml", "<Settings><masterServerAddress>127.0.0.1</masterServerAddress><masterServerPort>" + GameProcess.FreePort()
-			+ "</masterServerPort><serverPort>" + GameProcess.FreePort() + "</serverPort></Settings>");
 		MainScene();
 		ServerController server = ServerController.Instance;
 		server.GameName = "Game";
