@@ -230,10 +230,10 @@ public class NetworkController : MonoBehaviourSingleton<NetworkController>
 						player.Avatar.LaunchSwap( netViewID, data );
 					break;
 				case NetMessageID.AvatarSwap :
-					NetworkViewID player1 = (NetworkViewID) data[0];
-					NetworkViewID player2 = (NetworkViewID) data[1];
+					NetworkViewID swapperID = (NetworkViewID) data[0];
+					NetworkViewID victimID = (NetworkViewID) data[1];
 					
-					if( !this.gameController.SwapAvatars(player1, player2, netMsg.timeSent) ) 
+					if( !this.gameController.SwapAvatars(swapperID, victimID, netMsg.timeSent) ) 
 						Debug.LogWarning("TODO: Have the client get the game state from the server if it could not swap. Get the server to cleanup or something if it could not do thew swap.");
 					break;
 				case NetMessageID.Melee:
@@ -243,17 +243,17 @@ public class NetworkController : MonoBehaviourSingleton<NetworkController>
 					MonoBehaviourSingleton<ServerController>.Instance.ProcessMelee(data);
 					break;
 				case NetMessageID.MeleeAttackEffect:
-					Avatar avatar1 = this.gameController.LookUpAvatarByID((NetworkViewID)data[0]);
-					if(avatar1 != null)
+					Avatar attacker = this.gameController.LookUpAvatarByID((NetworkViewID)data[0]);
+					if(attacker != null)
 					{
-						avatar1.PlayMeleeEffect();
+						attacker.PlayMeleeEffect();
 					}
 					break;
 				case NetMessageID.MeleeForce:
-					Avatar avatar2 = this.gameController.LookUpAvatarByID((NetworkViewID)data[0]);
-					if(avatar2 != null)
+					Avatar victim = this.gameController.LookUpAvatarByID((NetworkViewID)data[0]);
+					if(victim != null)
 					{
-						avatar2.ApplyMelee((Vector3)data[1]);
+						victim.ApplyMelee((Vector3)data[1]);
 					}
 					break;
 				case NetMessageID.VirusReset :
@@ -261,8 +261,7 @@ public class NetworkController : MonoBehaviourSingleton<NetworkController>
 					this.levelController.SetVirusPickupLocation(viewID);
 					break;
 				case NetMessageID.Score :
-					int team1 = (int)data[0];
-					Team team = (Team)team1;
+					Team team = (Team)(int)data[0];
 	                // The player may be null here if the view ID is unknown; it is passed on as
 	                // is.
 	                player = this.gameController.LookUpPlayer(netViewID);
@@ -289,8 +288,7 @@ public class NetworkController : MonoBehaviourSingleton<NetworkController>
 					this.levelController.RestartGame();
 					break;
 				case NetMessageID.DisplayEndGame:
-					team1 = (int)data[0];
-					team = (Team)team1;
+					team = (Team)(int)data[0];
 					this.levelController.DisplayEndGame(team, (int)data[1], (int)data[2]);
 					break;
 				case NetMessageID.AnimationValues:
