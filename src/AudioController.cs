@@ -307,7 +307,7 @@ public class AudioController : MonoBehaviourSingleton<AudioController>
 
 
     [CysatorCommand("Cheer", HelpText = "Plays cheering, pass in team as red or blue to play for that team only.")]
-    public static void DebugMicrophones(string[] Params)
+    public static void DebugPlayCheering(string[] Params)
     {
 		// Only the second entry is read. Any value other than red or blue plays nothing.
 		if(Params != null && Params.Length > 1)

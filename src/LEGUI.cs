@@ -43,10 +43,10 @@ public class LEGUI : MonoBehaviour {
 		if(persistentData)
 		{
 			// Try to create and use default Levels/UserLevels folder
-			string personalDocsFolder = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData);
+			string roamingPath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData);
 			// The same roaming folder that PersistentData lists the user levels from; the
 			// configured sub-folder name is appended to it.
-			string userLevelsFolder = System.IO.Path.Combine(personalDocsFolder, persistentData.userLevelsFolder);
+			string userLevelsFolder = System.IO.Path.Combine(roamingPath, persistentData.userLevelsFolder);
 			try
 			{ // will create directory if isn't already in place
 				// CreateDirectory raises on a bad path or missing rights; the catch then points
