@@ -16,10 +16,10 @@ public class MoodLightManager : MonoBehaviour {
 			// Start keeps running after deactivation. normalLighting must be assigned, and a
 			// missing Light is skipped.
 			gameObject.SetActive(false);
-			Light emergencyLight = normalLighting.light as Light;
-			if(emergencyLight)
+			Light normalLight = normalLighting.light;
+			if(normalLight)
 			{
-				emergencyLight.intensity += extraIntensityForNormalLight;
+				normalLight.intensity += extraIntensityForNormalLight;
 			}
 		}
 	}

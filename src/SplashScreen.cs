@@ -11,7 +11,7 @@ public class SplashScreen : MonoBehaviour
 
 	void Start()
 	{
-		persistentData = FindObjectOfType<PersistentData>() as PersistentData;
+		persistentData = FindObjectOfType<PersistentData>();
 	}
 
 	void Update()
