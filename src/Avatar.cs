@@ -724,14 +724,14 @@ public class Avatar : MonoBehaviour {
 		if( Input.GetButton( "LeftStrafe" ) )
 		{
 			movementFromInput.x -= movementSpeed.sideways * Time.smoothDeltaTime;
-			animationValues.Strafe = 1.0f;
+			animationValues.Strafe = AvatarAnimationValues.leftStrafe;
 			animationValues.MovementState = animationValues.strafeOnlyState;
 		}
 
 		if( Input.GetButton( "RightStrafe" ) )
 		{
 			movementFromInput.x += movementSpeed.sideways * Time.smoothDeltaTime;
-			animationValues.Strafe = -1.0f;
+			animationValues.Strafe = AvatarAnimationValues.rightStrafe;
 			animationValues.MovementState = animationValues.strafeOnlyState;
 		}
 

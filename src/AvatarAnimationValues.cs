@@ -55,9 +55,9 @@ public class AvatarAnimationValues
 			// Above strafe-only, strafe is limited to ±0.5, otherwise to ±1. It is not re-clamped
 			// when the state changes later.
 			if(movementState > strafeOnlyState)
-				strafe = Mathf.Clamp(value, -0.5f, 0.5f);
+				strafe = Mathf.Clamp(value, rightBlend, leftBlend);
 			else
-				strafe = Mathf.Clamp(value, -1.0f, 1.0f);
+				strafe = Mathf.Clamp(value, rightStrafe, leftStrafe);
 		}
 	}
 

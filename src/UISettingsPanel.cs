@@ -41,7 +41,7 @@ public class UISettingsPanel : MonoBehaviour
 		if (mouseSensitivity) {
 			// Inverse of UpdateMouseSensitivity: a slider of 0 to 1 maps to a sensitivity of 0.5
 			// to 3.5, e.g. 2.0 shows as 0.5.
-			mouseSensitivity.value = (GameController.Instance.MouseSensitivity - 0.5f) / 3.0f;
+			mouseSensitivity.value = (GameController.Instance.MouseSensitivity - GameController.Settings.mouseSensitivityMin) / GameController.Settings.mouseSensitivityRange;
 		}
 		if (musicVolume) {
 			musicVolume.value = GameController.Instance.MusicVolume;
@@ -79,10 +79,10 @@ public class UISettingsPanel : MonoBehaviour
 		if (localGain) {
 			// Gains are stored from 0 to 2 and the slider shows half, e.g. a gain of 1.0 shows as
 			// 0.5.
-			localGain.value = GameController.Instance.VCLocalGain / 2.0f;
+			localGain.value = GameController.Instance.VCLocalGain / GameController.Settings.vcGainRange;
 		}
 		if (remoteGain) {
-			remoteGain.value = GameController.Instance.VCRemoteGain / 2.0f;
+			remoteGain.value = GameController.Instance.VCRemoteGain / GameController.Settings.vcGainRange;
 		}
 		if (voiceVolume) {
 			voiceVolume.value = GameController.Instance.VCVolume;
@@ -90,7 +90,7 @@ public class UISettingsPanel : MonoBehaviour
 		if (volumeActivationLevel) {
 			// Inverse of UpdateVCVolumeThreshold: a threshold of 0.0001 to 0.2 maps to 0 to 1,
 			// e.g. 0.1 shows as about 0.5.
-			volumeActivationLevel.value = (GameController.Instance.VCVolumeThreshold - 0.0001f) / 0.1999f;
+			volumeActivationLevel.value = (GameController.Instance.VCVolumeThreshold - GameController.Settings.vcVolumeThresholdMin) / GameController.Settings.vcVolumeThresholdRange;
 		}
 	}
 	
@@ -146,7 +146,7 @@ public class UISettingsPanel : MonoBehaviour
 	}
 
 	public void UpdateMouseSensitivity(float sensitivity) {
-		GameController.Instance.MouseSensitivity = 3.0f * sensitivity + 0.5f;
+		GameController.Instance.MouseSensitivity = GameController.Settings.mouseSensitivityRange * sensitivity + GameController.Settings.mouseSensitivityMin;
 	}
 	
 	public void UpdateMouseInvertX(bool invert) {
@@ -174,13 +174,13 @@ public class UISettingsPanel : MonoBehaviour
 	}
 	
 	public void UpdateVCLocalGain(float gain) {
-		GameController.Instance.VCLocalGain = 2.0f * gain;
+		GameController.Instance.VCLocalGain = GameController.Settings.vcGainRange * gain;
 		// Applied to voice chat at once, without waiting for Apply.
 		USpeaker.LocalGain = GameController.Instance.VCLocalGain;
 	}
 	
 	public void UpdateVCRemoteGain(float gain) {
-		GameController.Instance.VCRemoteGain = 2.0f * gain;
+		GameController.Instance.VCRemoteGain = GameController.Settings.vcGainRange * gain;
 		USpeaker.RemoteGain = GameController.Instance.VCRemoteGain;
 	}
 	
@@ -189,7 +189,7 @@ public class UISettingsPanel : MonoBehaviour
 	}
 	
 	public void UpdateVCVolumeThreshold(float volume) {
-		GameController.Instance.VCVolumeThreshold = 0.1999f*volume + 0.0001f;
+		GameController.Instance.VCVolumeThreshold = GameController.Settings.vcVolumeThresholdRange*volume + GameController.Settings.vcVolumeThresholdMin;
 	}
 	
 	public void UpdateVCPushToTalk(bool active) {
