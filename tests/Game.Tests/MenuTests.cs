@@ -63,7 +63,6 @@ public class MenuTests : GameTest
 		return output.ToString();
 	}
 
-	// J1
 	[Fact]
 	public void SplashLoadsTheLevelListThenTheMenuAfterFiveSeconds()
 	{
@@ -88,7 +87,6 @@ public class MenuTests : GameTest
 		Assert.Contains("[label] S.W.A.P version: 0.9.16.0", GUIHost.Screen());
 	}
 
-	// J2
 	[Fact]
 	public void AppliedSettingsAreSavedReachTheAudioAndComeBackAfterARestart()
 	{
@@ -122,7 +120,6 @@ public class MenuTests : GameTest
 		Assert.Equal("Wide", Widget<UIPopupList>("BandModePopup").value);
 	}
 
-	// J3
 	[Fact]
 	public void JoiningWithoutANameShowsAPromptThatClosesBackToTheMenu()
 	{
@@ -136,7 +133,6 @@ public class MenuTests : GameTest
 		Assert.True(!Active("MessagePrompt") && Active("MainMenu2D") && Active("JoinPanel"));
 	}
 
-	// J3, J24
 	[Fact]
 	public void ANewerVersionShowsANoticeThatLaterClears()
 	{
@@ -151,7 +147,6 @@ public class MenuTests : GameTest
 		Assert.Equal("", Object.FindObjectOfType<PersistentData>().NewVersionMessage);
 	}
 
-	// J24
 	[Theory]
 	[InlineData("0.9.15.9", null)]
 	[InlineData("0.8.17.0", null)]	// a lower minor number with a higher patch number is older
@@ -181,7 +176,6 @@ public class MenuTests : GameTest
 		Assert.True(Network.isServer && MenuController.Instance.MenuState == MenuState.None);
 	}
 
-	// J4, J7
 	[Fact]
 	public void EscapeInAHostedGamePausesAndResumeGoesBackToPlay()
 	{
@@ -213,7 +207,6 @@ public class MenuTests : GameTest
 		}
 	}
 
-	// J5
 	[Fact]
 	public void MenuMusicLoopsAndAnnouncementsKeepTheirCooldowns()
 	{
@@ -239,7 +232,6 @@ public class MenuTests : GameTest
 		Assert.Equal(3, redCheering.oneShots);   // team cheering starts whether or not the line plays
 	}
 
-	// J6
 	[Fact]
 	public void InstructionsWrapCreditsScrollTooltipsShowAndTheLinkOpens()
 	{
@@ -267,7 +259,6 @@ public class MenuTests : GameTest
 		Assert.Contains("[OpenURL] www.studio.example\\swap", output);
 	}
 
-	// J22
 	[Fact]
 	public void TheDebugConsoleRunsCommandsCompletesAndKeepsAHistory()
 	{

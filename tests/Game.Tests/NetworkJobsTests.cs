@@ -10,10 +10,10 @@ using PQueue;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Issue 4's jobs (J7-J11, J22's network commands, J23) with the built host and master server as processes on 127.0.0.1.</summary>
+/// <summary>Hosting, headless servers, browsing, joining, leaving, the network console commands and UPnP port mapping, with the built host and master server as processes on 127.0.0.1.</summary>
 public class NetworkJobsTests : IDisposable
 {
-	const string Version = "0.9.16.0";	// the scene's netVersionString: the game type servers register under and clients list
+	const string Version = Scenes.NetVersion;	// the scene's netVersionString: the game type servers register under and clients list
 	readonly List<IDisposable> owned = new List<IDisposable>();	// processes and connections, ended in Dispose
 	readonly List<string> dirs = new List<string>();
 	readonly int masterPort = GameProcess.FreePort();
@@ -56,7 +56,7 @@ public class NetworkJobsTests : IDisposable
 	}
 
 	[Fact]
-	public void J7_J9_J23_HostFromMenu_ListedJoinedAndShutDown()
+	public void HostFromMenu_ListedJoinedAndShutDown()
 	{
 		int port = GameProcess.FreePort();
 		GameProcess server = Game("host", port).ToMenu();
@@ -64,9 +64,9 @@ public class NetworkJobsTests : IDisposable
 		server.Expect("MessageLabel: Please provide a game name.");
 		server.Send("click CloseMessageButton", "set GameNameInput Menu Game", "set DescriptionInput Fun; for all", "set PasswordInput secret",
 			"set ScoreLimitInput 50", "click StartServerButton");
-		// J23: the stand-in router gets both mappings of the server port
+		// the stand-in router gets both mappings of the server port
 		server.ExpectInOrder("[Nat] mapped TCP " + port + " -> " + port, "[Nat] mapped UDP " + port + " -> " + port);
-		// J7: registered as "description;level", listening, level loaded, menu closed
+		// registered as "description;level", listening, level loaded, menu closed
 		master.Expect("registered 'Menu Game' (" + Version + ") at 127.0.0.1:" + port);
 		Assert.False(GameProcess.PortFree(port));
 		server.Send("wait 0.5", "where MenuRoot", "where RedSpawnTile(Clone)", "where BlueSpawnTile(Clone)", "where VirusAvatar(Clone)");
@@ -77,12 +77,12 @@ public class NetworkJobsTests : IDisposable
 		Assert.Contains("Public IP: 127.0.0.1, Additional Info: stand-in UPnP router", info);
 		Assert.Contains("Currently running as dedicated server.", info);
 
-		// J9: the join panel lists it
+		// the join panel lists it
 		GameProcess client = Game("Alice", GameProcess.FreePort()).ToMenu();
 		client.Send("click JoinButton", "wait 3", "screen");
 		client.ExpectInOrder("GameName: Menu Game", "GameDescription: Fun: for all", "LevelName: test", "Players: 0 of 16", "Password: Y");
 
-		// J10 then J11: the server exits to the menu; the client returns to the menu without an error
+		// a client joins, then the server exits to the menu; the client returns to the menu without an error
 		client.Send("click GameRow(Clone)", "set JoinPasswordInput secret", "click JoinGameButton");
 		server.Expect("1 has joined the game.");
 		master.Expect("updated 'Menu Game'", "players 2/17");
@@ -97,7 +97,7 @@ public class NetworkJobsTests : IDisposable
 	}
 
 	[Fact]
-	public void J8_HeadlessServer_FlagsSettingsFileAndMissingName()
+	public void HeadlessServer_FlagsSettingsFileAndMissingName()
 	{
 		int port = GameProcess.FreePort();
 		GameProcess flags = Headless(port, "Head Less", "-pass", "pw", "-points", "7", "-lan");
@@ -122,7 +122,7 @@ public class NetworkJobsTests : IDisposable
 	}
 
 	[Fact]
-	public void J10_J11_JoinFromPanel_OthersSeeIt_LeaveAndKill()
+	public void JoinFromPanel_OthersSeeIt_LeaveAndKill()
 	{
 		int port = GameProcess.FreePort();
 		GameProcess server = Headless(port, "Join Game", "-pass", "pw");
@@ -151,7 +151,7 @@ public class NetworkJobsTests : IDisposable
 		Assert.Contains("Team: Red, State: Player, Controlling Player: False", seen);
 		Assert.Contains("Team: Blue, State: Player, Controlling Player: True", seen);
 
-		// J11: Bob exits to the menu: the server cleans up, Alice is told
+		// Bob exits to the menu: the server cleans up, Alice is told
 		bob.Send("key Escape", "click ExitToMenuButton", "wait 1", "where HostButton");
 		bob.Expect("[where] HostButton", " active");
 		server.Expect("Clean up after player 2");
@@ -160,14 +160,14 @@ public class NetworkJobsTests : IDisposable
 		Assert.DoesNotContain("Team: Red", seen);
 		master.Expect("updated 'Join Game'", "players 2/17");
 
-		// J11: Alice's process dies: the server cleans up
+		// Alice's process dies: the server cleans up
 		alice.Dispose();
 		server.Expect("Clean up after player 1");
 		master.Expect("updated 'Join Game'", "players 1/17");
 	}
 
 	[Fact]
-	public void J11_ServerSilentOrGone_ClientShowsErrorInMenu()
+	public void ServerSilentOrGone_ClientShowsErrorInMenu()
 	{
 		int port = GameProcess.FreePort();
 		GameProcess server = Headless(port, "Drop Game");
@@ -198,7 +198,7 @@ public class NetworkJobsTests : IDisposable
 	}
 
 	[Fact]
-	public void J22_NetworkConsoleCommands_ConnectAndInfo()
+	public void NetworkConsoleCommands_ConnectAndInfo()
 	{
 		const int port = 8888;	// the Connect command's fixed port
 		for (int i = 0; i < 60 && !GameProcess.PortFree(port); i++) Thread.Sleep(1000);
@@ -245,10 +245,10 @@ public class NetworkJobsTests : IDisposable
 	}
 }
 
-/// <summary>The server's and the message queue's rules behind J10 and J11, in this process.</summary>
+/// <summary>The server's and the message queue's rules behind joining and leaving, in this process.</summary>
 public class NetworkRulesTests : GameTest
 {
-	[Fact]	// J11
+	[Fact]
 	public void CleanUpAfterALeavingPlayerDropsOnlyThatPlayersMessages()
 	{
 		NetworkController net = null;
@@ -263,7 +263,7 @@ public class NetworkRulesTests : GameTest
 		Assert.Equal(staying, ((NetMessage)queue.Dequeue()).netViewID);
 	}
 
-	[Fact]	// J10
+	[Fact]
 	public void GameStateReachesANewcomerWhileAnotherPlayerHasNoAvatarYet()
 	{
 		MainScene();

@@ -8,7 +8,7 @@ using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
 
-/// <summary>Issue 5's jobs (J12-J17, J22's in-game commands), played through the host's commands: a headless server (score limit 5),
+/// <summary>Moving, swapping, melee, the virus round, traps and respawn, the scoreboard and HUD and the in-game console commands, played through the host's commands: a headless server (score limit 5),
 /// Alice (red: spawns at z -57.37 facing +z) and Bob (blue: z 57.37 facing -z) on the test level. Positions come from `where MainCamera`
 /// (the camera rides the player's own avatar, 1.5 above its feet); the first "Avatar(Clone)" on the server and on Bob's side is Alice's.</summary>
 public class PlayTests : IClassFixture<PlayTests.Session>
@@ -65,7 +65,7 @@ public class PlayTests : IClassFixture<PlayTests.Session>
 		Home(alice, RedSpawn, 0); Home(bob, BlueSpawn, 180);
 	}
 
-	[Fact]	// J12
+	[Fact]
 	public void MoveSprintJetpackAndLook_TheOthersSeeIt()
 	{
 		// look: the mouse turns the avatar a quarter turn; Bob sees it turned
@@ -97,7 +97,7 @@ public class PlayTests : IClassFixture<PlayTests.Session>
 		alice.Send("wait 1");	// Jump is let go before the next test
 	}
 
-	[Fact]	// J13
+	[Fact]
 	public void SwapMissile_BothSidesSwapAvatars_AndCountIt()
 	{
 		// 60 apart, facing each other: in reach of the missile (40 a second for 2 s)
@@ -126,7 +126,7 @@ public class PlayTests : IClassFixture<PlayTests.Session>
 			Assert.True(Side(after, "Red").Contains(column) && Side(after, "Blue").Contains(column), column + after);
 	}
 
-	[Fact]	// J14
+	[Fact]
 	public void Melee_PushesTheVictimAway()
 	{
 		// Bob comes up to Alice off the middle line (away from the virus)
@@ -143,7 +143,7 @@ public class PlayTests : IClassFixture<PlayTests.Session>
 		Assert.True(alice.Count("[Audio] avatar-melee") > effects, "no melee effect on Alice's side");
 	}
 
-	[Fact]	// J15
+	[Fact]
 	public void Virus_PickedUpCarriedAndScored_TheRoundEndsAndRestarts()
 	{
 		for (int score = 1; score <= 5; score++)
@@ -179,7 +179,7 @@ public class PlayTests : IClassFixture<PlayTests.Session>
 			WaitFor(p, "VirusAvatar(Clone)", l => l.Contains("under VirusPickupPoint"), 5);
 	}
 
-	[Fact]	// J16
+	[Fact]
 	public void JumpPadLifts_KillBoxKills_RespawnAtTheTeamSpawnAfterFiveSeconds()
 	{
 		// Alice walks to the trap lane and onto the jump pad, which throws her up; Bob goes round to the middle of the lane
@@ -202,7 +202,7 @@ public class PlayTests : IClassFixture<PlayTests.Session>
 		Assert.Contains("Deaths:\n1\n", Side(Scoreboard(alice), "Blue"));
 	}
 
-	[Fact]	// J17
+	[Fact]
 	public void ScoreboardOnTab_HudScoresAndCrosshairName()
 	{
 		// HUD: both scores; the crosshair (Alice faces Bob down the middle line) names Bob; no table without Tab
@@ -222,7 +222,7 @@ public class PlayTests : IClassFixture<PlayTests.Session>
 		}
 	}
 
-	[Fact]	// J22
+	[Fact]
 	public void ConsoleCommands_ReSpawnRespawnVirusCheerNextTrack()
 	{
 		// Alice takes the virus; ReSpawn puts her (and it) back at her spawn
@@ -339,7 +339,7 @@ public class PlayTests : IClassFixture<PlayTests.Session>
 	}
 }
 
-/// <summary>Rules of play (J12, J13, J16) in this process, on the test level of the game's own scene 1: this process is a client that has been
+/// <summary>Rules of play (state updates, the missile, the turbine) in this process, on the test level of the game's own scene 1: this process is a client that has been
 /// given the level and two players (its own and another's), as ClientController's ReceiveGameState, JoinConfirmed and NewPlayerJoined set them up.</summary>
 public class PlayRulesTests : GameTest
 {
@@ -375,7 +375,7 @@ public class PlayRulesTests : GameTest
 	static void Place(Avatar avatar, Vector3 at) { avatar.SetRealPos(at, Network.time); avatar.PopToRealTransform(); }
 	static NetworkMessageInfo FromServer() { return new NetworkMessageInfo { sender = new NetworkPlayer(0), timestamp = Network.time + 1 }; }
 
-	[Fact]	// J12
+	[Fact]
 	public void StateUpdatesMoveTheOthersAvatars_NotTheOneThisPeerControls()
 	{
 		StartLevel();
@@ -389,7 +389,7 @@ public class PlayRulesTests : GameTest
 		Assert.True((mine.transform.position - mineAt).magnitude < 0.5f, mine.transform.position.ToString());
 	}
 
-	[Fact]	// J13
+	[Fact]
 	public void MissileFliesAtItsSpeedWhateverTheFrameRate_AndWithoutGibsStillEndsWithItsEffect()
 	{
 		StartLevel();
@@ -412,7 +412,7 @@ public class PlayRulesTests : GameTest
 		Assert.Equal(sounds + 1, missile.GetComponent<AudioSource>().oneShots);
 	}
 
-	[Fact]	// J16
+	[Fact]
 	public void TurbinePullsByThePhysicsStepWhateverTheFrameRate()
 	{
 		StartLevel();

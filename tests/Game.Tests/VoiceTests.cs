@@ -4,8 +4,8 @@ using System.IO;
 using System.Linq;
 using Xunit;
 
-/// <summary>Issue 7: voice chat (J18) between two clients of a headless server on 127.0.0.1, seen in the listener's HUD
-/// talker list. (J22's Microphones command is covered by MenuTests.)</summary>
+/// <summary>Voice chat between two clients of a headless server on 127.0.0.1, seen in the listener's HUD
+/// talker list. (The Microphones console command is covered by MenuTests.)</summary>
 public class VoiceTests : IDisposable
 {
 	const string AliceTalking = "<color=#ff2000ff>Alice</color>";	// the HUD's line for a red talker named Alice
@@ -63,7 +63,7 @@ public class VoiceTests : IDisposable
 	}
 
 	[Fact]
-	public void J18_PushToTalk_ReachesOtherClient_MuteAndTeamChannelFilter()
+	public void PushToTalk_ReachesOtherClient_MuteAndTeamChannelFilter()
 	{
 		GameProcess master = Start("master", "MasterServer.dll", Path.GetTempPath(), masterPort.ToString());
 		master.Expect("[MasterServer] listening on 127.0.0.1:" + masterPort);
